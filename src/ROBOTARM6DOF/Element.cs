@@ -14,6 +14,11 @@ namespace ROBOTARM6DOF
         }
     }
 
+    public struct CouleurRVB
+    {
+        public int Rouge, Vert, Bleu;
+    }
+
     public struct Triangle3
     {
         public Point3[] S;

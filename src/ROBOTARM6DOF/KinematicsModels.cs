@@ -603,6 +603,16 @@ namespace ROBOTARM6DOF
     }
 
     /// <summary>
+    /// Which elbow branch the SCARA inverse kinematics may choose.
+    /// </summary>
+    public enum ScaraElbowMode
+    {
+        PositiveOnly,
+        NegativeOnly,
+        LockCurrentSign
+    }
+
+    /// <summary>
     /// The joint layout depends on PositionLineaire. For 1 it is Z, J1, J2; otherwise it is J1, J2,
     /// Z. Index 3 is the tool rotation, and indices 4 and 5 are always 0.
     /// </summary>
