@@ -339,7 +339,7 @@ namespace ROBOTARM6DOF
                         double r5 = ax0;
 
                         double singularity_j5 = 12.5;
-                        string singStr = IniHelper.GetFromIni("Safety", "Singularity_J5", iniPath, "12.5");
+                        string singStr = IniHelper.GetFromIni("SafetyZone", "SingularityJ5Deg", iniPath, "12.5");
                         double.TryParse(singStr, NumberStyles.Any, ci, out singularity_j5);
 
                         summary = string.Format(ci,
@@ -412,28 +412,8 @@ namespace ROBOTARM6DOF
             btnTorque.FlatAppearance.BorderColor = Color.Orange;
             btnTorque.Click += (s, ev) =>
             {
-                // The torque dialog is reached through a throwaway CommForm that borrows the
-                // shared static grid. On save, the edited grid is copied back to
-                // CommForm.Form10OriginalGrid so that later instances see the changes.
-                CommForm dummyCO = new CommForm();
-                dummyCO.dgv_PidTorqueSettings = CommForm.Form10OriginalGrid;
-                dummyCO.Owner = customEditorForm;
-                dummyCO.OnSaveAndApplyClicked = () =>
-                {
-                    CommForm.Form10OriginalGrid = dummyCO.dgv_PidTorqueSettings;
-                    // Setting the combo to index 2 raises SelectedIndexChanged only when the index
-                    // actually changes. When it is already 2 or higher, assigning it again would
-                    // raise nothing, so the connection handler is called directly instead.
-                    if (cboType.SelectedIndex == 0 || cboType.SelectedIndex == 1)
-                    {
-                        cboType.SelectedIndex = 2;
-                    }
-                    else
-                    {
-                        CbConnection_Selch(cboType, new EventArgs());
-                    }
-                };
-                dummyCO.btn_OpenTorqueID_Click(s, ev);
+                // The torque dialog's Save reloads the controller settings itself.
+                OpenDynamixelTorqueConfigDialog(customEditorForm);
             };
 
             Button btnSave = new Button()
@@ -477,20 +457,20 @@ namespace ROBOTARM6DOF
 
                 IniHelper.SaveToIni("Robot", "Nom", txtRobotName.Text.Trim(), iniPath);
                 IniHelper.SaveToIni("Robot", "Type", (cboRobotType.SelectedIndex == 0 ? 1 : 2).ToString(), iniPath);
-                IniHelper.SaveToIni("Robot", "Position_Linaire", (cboLinPos.SelectedIndex == 1 ? 1 : 3).ToString(), iniPath);
+                IniHelper.SaveToIni("Robot", "PositionLineaire", (cboLinPos.SelectedIndex == 1 ? 1 : 3).ToString(), iniPath);
 
                 double zMinVal = 450.0, rMinVal = 620.0, j5Val = 12.5;
                 double.TryParse(txtZMin.Text.Trim(), NumberStyles.Any, ci, out zMinVal);
                 double.TryParse(txtRMin.Text.Trim(), NumberStyles.Any, ci, out rMinVal);
                 double.TryParse(txtJ5Sing.Text.Trim(), NumberStyles.Any, ci, out j5Val);
 
-                // bool.ToString() writes "True" or "False" for each flag.
-                IniHelper.SaveToIni("Safety", "Enabled", chkSafetyEnable.Checked.ToString(), iniPath);
-                IniHelper.SaveToIni("Safety", "Z_Min", zMinVal.ToString("0.##", ci), iniPath);
-                IniHelper.SaveToIni("Safety", "R_Min", rMinVal.ToString("0.##", ci), iniPath);
-                IniHelper.SaveToIni("Safety", "Singularity_J5", j5Val.ToString("0.##", ci), iniPath);
-                IniHelper.SaveToIni("Safety", "Auto_Singularity", chkAutoSingularity.Checked.ToString(), iniPath);
-                IniHelper.SaveToIni("Safety", "S_Curve", chkSCurve.Checked.ToString(), iniPath);
+                // The flags are written as 1 or 0, the numbers LoadSafetyConfig reads.
+                IniHelper.SaveToIni("SafetyZone", "Enable", chkSafetyEnable.Checked ? "1" : "0", iniPath);
+                IniHelper.SaveToIni("SafetyZone", "Z_Min", zMinVal.ToString("0.##", ci), iniPath);
+                IniHelper.SaveToIni("SafetyZone", "R_Min", rMinVal.ToString("0.##", ci), iniPath);
+                IniHelper.SaveToIni("SafetyZone", "SingularityJ5Deg", j5Val.ToString("0.##", ci), iniPath);
+                IniHelper.SaveToIni("SafetyZone", "AutoAvoidSingularity", chkAutoSingularity.Checked ? "1" : "0", iniPath);
+                IniHelper.SaveToIni("SafetyZone", "SCurve", chkSCurve.Checked ? "1" : "0", iniPath);
 
                 // The form fields are updated as well, so reopening the editor in the same session
                 // shows the new values. The message below asks for a reconnect so the simulation
@@ -713,6 +693,20 @@ namespace ROBOTARM6DOF
             // Closing the window by any other means returns without activating, and this method
             // does not report the outcome to the caller.
             licForm.ShowDialog(this);
+        }
+
+        /// <summary>
+        /// A grid cell's value as a number in the invariant culture; empty or not a number gives 0.
+        /// </summary>
+        private static double ci_DoubleSafe(object value)
+        {
+            double.TryParse(Convert.ToString(value, CultureInfo.InvariantCulture), NumberStyles.Any, CultureInfo.InvariantCulture, out double result);
+            return result;
+        }
+
+        private static int ci_IntSafe(object value)
+        {
+            return (int)Math.Round(ci_DoubleSafe(value));
         }
 
         /// <summary>

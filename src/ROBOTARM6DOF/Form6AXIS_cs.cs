@@ -400,7 +400,7 @@ namespace ROBOTARM6DOF
             if (Joint_Mode != null && Joint_Mode.Checked) Joint_Mode_Click(null, null);
             else Tool_Mode_Click(null, null); 
 
-            UpdateAbsolutePositionUI(forceRefresh: true);
+            UpdateAbsolutePositionUI(forceUpdate: true);
             this.glControl1.Invalidate();
             StartMobileServer();
         }
@@ -526,7 +526,7 @@ namespace ROBOTARM6DOF
             float planeExtent = 1000f;
 
             GL.Enable(EnableCap.Blend);
-            GL.BlendFunc(BlendingFactor.SrcAlpha, BlendingFactor.OneMinusSrcAlpha);
+            GL.BlendFunc(BlendingFactorSrc.SrcAlpha, BlendingFactorDest.OneMinusSrcAlpha);
             // Depth writes stay off while the translucent floor is drawn, so it doesn't hide the
             // toolpath and arm drawn after it. They are switched back on below.
             GL.DepthMask(false);
