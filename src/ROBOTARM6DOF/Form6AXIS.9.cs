@@ -740,7 +740,7 @@ namespace ROBOTARM6DOF
             dgvDxl.EnableHeadersVisualStyles = false;
 
             dgvDxl.Columns.Add("JointID", RobotLanguage.GetString("JOINT_COLUMN_TITLE"));
-            dgvDxl.Columns.Add("HasCurrentLimit", RobotLanguage.GetString("HAS_CURRENT_LIMIT_COLUMN_TITLE"));
+            dgvDxl.Columns.Add(new DataGridViewCheckBoxColumn { Name = "HasCurrentLimit", HeaderText = RobotLanguage.GetString("HAS_CURRENT_LIMIT_COLUMN_TITLE") });
             dgvDxl.Columns.Add("PPR", RobotLanguage.GetString("ENCODER_CPR_COLUMN_TITLE"));
             dgvDxl.Columns.Add("GearRatio", RobotLanguage.GetString("GEAR_RATIO_COLUMN_TITLE"));
             dgvDxl.Columns.Add("InvertDir", RobotLanguage.GetString("INVERT_DIR_COLUMN_TITLE"));
@@ -797,7 +797,7 @@ namespace ROBOTARM6DOF
             bool[] defHasCur    = new bool[] { false, false, false, true, true, true };
             // These values fill the grid for the defaults button, stand in for missing keys, and
             // replace unparsable gains and current limits on save.
-            int[]  defCurLim    = new int[]  { 0, 0, 1750, 1200, 1000, 1000 };
+            int[]  defCurLim    = new int[]  { 0, 0, 0, 1750, 1750, 1750 };
             int[]  defP         = new int[]  { 800, 800, 800, 1200, 1000, 1000 };
             int[]  defI         = new int[]  { 0, 0, 0, 0, 0, 0 };
             int[]  defD         = new int[]  { 0, 0, 0, 100, 100, 100 };
