@@ -21,6 +21,12 @@ namespace Devices
                 switch (args[0].ToLowerInvariant())
                 {
                     // Each device class adds its case here: Serve(link) returns when the link closes.
+                    case "fx3u":
+                        new Fx3uPlc().Serve(link);
+                        return 0;
+                    case "fx2n":
+                        new Fx2nPlc().Serve(link);
+                        return 0;
                     default:
                         Console.Error.WriteLine("unknown device: " + args[0]);
                         return 2;
