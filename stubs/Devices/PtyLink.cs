@@ -47,8 +47,10 @@ namespace Devices
 
         public void Dispose()
         {
-            try { if (!_socat.HasExited) _socat.Kill(); } catch (InvalidOperationException) { }
+            try { if (!_socat.HasExited) _socat.Kill(); _socat.WaitForExit(1000); } catch (InvalidOperationException) { }
             _socat.Dispose();
+            // A killed socat leaves its link behind, pointing at a pty that may be reused.
+            if (File.Exists(PortPath)) File.Delete(PortPath);
         }
     }
 }
