@@ -21,6 +21,9 @@ namespace Devices
                 switch (args[0].ToLowerInvariant())
                 {
                     // Each device class adds its case here: Serve(link) returns when the link closes.
+                    case "dynamixel":
+                        new DynamixelServos().Serve(link);
+                        return 0;
                     default:
                         Console.Error.WriteLine("unknown device: " + args[0]);
                         return 2;
