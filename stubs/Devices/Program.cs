@@ -24,6 +24,12 @@ namespace Devices
                     case "dynamixel":
                         new DynamixelServos().Serve(link);
                         return 0;
+                    case "fx3u":
+                        new Fx3uPlc().Serve(link);
+                        return 0;
+                    case "fx2n":
+                        new Fx2nPlc().Serve(link);
+                        return 0;
                     default:
                         Console.Error.WriteLine("unknown device: " + args[0]);
                         return 2;
