@@ -74,6 +74,7 @@ namespace CSVEditor
             dgvRecord.ColumnHeadersDefaultCellStyle.ForeColor = Color.White;
             dgvRecord.ColumnHeadersDefaultCellStyle.Font = new Font("Segoe UI", 9.5f, FontStyle.Bold);
             dgvRecord.CellDoubleClick += dgvRecord_CellDoubleClick;
+            dgvRecord.DataBindingComplete += FormatColumns;
             Controls.Add(dgvRecord);
 
             GroupBox grpInput = new GroupBox
@@ -153,6 +154,14 @@ namespace CSVEditor
             dgvRecord.SelectionMode = DataGridViewSelectionMode.FullRowSelect;
             dgvRecord.AllowUserToAddRows = false;
             dgvRecord.RowHeadersVisible = false;
+        }
+
+        /// <summary>
+        /// The grid makes its columns only once it is bound, which for the table set in the
+        /// constructor is when the form is shown.
+        /// </summary>
+        private void FormatColumns(object sender, DataGridViewBindingCompleteEventArgs e)
+        {
             foreach (DataGridViewColumn col in dgvRecord.Columns)
             {
                 col.SortMode = DataGridViewColumnSortMode.NotSortable;

@@ -16,10 +16,10 @@ namespace ROBOTARM6DOF.Tests
         private static IEnumerable<Control> All(Control c) => c.Controls.Cast<Control>().SelectMany(k => new[] { k }.Concat(All(k)));
 
         /// <summary>
-        /// Clicks a form's button by name. A modal window it opens is answered: a file dialog gets
-        /// the given path typed in and its Save/Open pressed, any other window is closed.
+        /// Runs an action; a modal window it opens is answered: a file dialog gets the given path
+        /// typed in and its Save/Open pressed, any other window is closed.
         /// </summary>
-        private static void Click(Form form, string button, string file = null)
+        private static void Answering(Action act, string file = null)
         {
             var timer = new Timer { Interval = 200 };
             timer.Tick += (s, e) =>
@@ -33,9 +33,11 @@ namespace ROBOTARM6DOF.Tests
                 All(dlg).OfType<Button>().First(b => b.Text == "Save" || b.Text == "Open").PerformClick();
             };
             timer.Start();
-            ((Button)form.Controls.Find(button, true)[0]).PerformClick();
+            act();
             timer.Stop();
         }
+
+        private static void Click(Form form, string button, string file = null) => Answering(((Button)form.Controls.Find(button, true)[0]).PerformClick, file);
 
         private static DataTable Rows(Form form) => (DataTable)((DataGridView)form.Controls.Find("dgvRecord", true)[0]).DataSource;
 
@@ -44,8 +46,12 @@ namespace ROBOTARM6DOF.Tests
         [Fact]
         public void RecordedPoseComesBackFromGenGCode()
         {
+            // Not through MainForm: its dialog closer would cancel the file dialogs answered here.
+            // The start's alert that port 8080 is taken (another run on this machine) is closed.
+            MainForm.ResetAppFolder();
             var main = new Form6AXIS();
-            main.Show();
+            Answering(main.Show);
+            Assert.True(MainForm.Pump(() => main.Machine != null));
             Assert.True(main.CalculateFK_Public(new double[] { 10, 20, -10, 5, 30, 15 }, out double x, out double y, out double z, out double a, out double b, out double c));
             Assert.True(main.TrySetTargetToolPosition(x, y, z, a, b, c, false, out string err), err);
             var rec = new FormRecord(main);
@@ -61,7 +67,8 @@ namespace ROBOTARM6DOF.Tests
             string line = gen.Controls.Find("richTextBox1", true)[0].Text.Split('\n').First(l => l.Contains(" G0 "));
             double[] joints = Regex.Matches(line, @" [XYZABC](-?[\d.]+)").Cast<Match>().Select(m => double.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture)).ToArray();
             Assert.True(main.CalculateFK_Public(joints, out double x2, out double y2, out double z2, out double a2, out double b2, out double c2));
-            Assert.Equal(new[] { x, y, z, a, b, c }.Select(v => Math.Round(v, 1)), new[] { x2, y2, z2, a2, b2, c2 }.Select(v => Math.Round(v, 1)));
+            // TPos shows two decimals, so the recorded pose is within 0.005 of the one set.
+            Assert.InRange(new[] { x, y, z, a, b, c }.Zip(new[] { x2, y2, z2, a2, b2, c2 }, (p, q) => Math.Abs(p - q)).Max(), 0, 0.05);
             gen.Close();
             rec.Close();
             main.Close();
