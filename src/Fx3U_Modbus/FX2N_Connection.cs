@@ -58,7 +58,7 @@ namespace Fx3U_Modbus
 
             Label lblPort = new Label() { Text = "COM Port :", Location = new Point(22, 34), Size = new Size(95, 24), ForeColor = Color.LightGray, Font = new Font("Segoe UI", 9.5f, FontStyle.Bold) };
             _uiPort = new ComboBox() { Location = new Point(125, 31), Size = new Size(165, 28), DropDownStyle = ComboBoxStyle.DropDownList, BackColor = Color.FromArgb(15, 20, 25), ForeColor = Color.Cyan, FlatStyle = FlatStyle.Flat, Font = new Font("Consolas", 11.0f, FontStyle.Bold) };
-            _uiRefreshPort = CreateStyledButton("Refresh", new Point(300, 30), new Size(85, 28), Color.FromArgb(52, 152, 219));
+            _uiRefreshPort = FX3U_Connection.CreateStyledButton("Refresh", new Point(300, 30), new Size(85, 28), Color.FromArgb(52, 152, 219));
             _uiRefreshPort.Click += (s, e) => LoadAvailablePorts();
 
             Label lblBaudrate = new Label() { Text = "Baudrate :", Location = new Point(22, 72), Size = new Size(95, 24), ForeColor = Color.LightGray, Font = new Font("Segoe UI", 9.5f, FontStyle.Bold) };
@@ -70,9 +70,9 @@ namespace Fx3U_Modbus
             _uiChkStatus = new CheckBox() { Text = "FX2N Connect", Location = new Point(22, 114), AutoSize = true, AutoCheck = false, ForeColor = Color.White, Font = new Font("Segoe UI", 10.0f, FontStyle.Bold) };
             _uiLblStatus = new Label() { Text = "Disconnected", Location = new Point(22, 141), Size = new Size(140, 22), ForeColor = Color.FromArgb(231, 76, 60), Font = new Font("Segoe UI", 9.5f, FontStyle.Bold) };
 
-            _uiConnect = CreateStyledButton("Connect", new Point(185, 114), new Size(135, 40), Color.FromArgb(46, 204, 113));
+            _uiConnect = FX3U_Connection.CreateStyledButton("Connect", new Point(185, 114), new Size(135, 40), Color.FromArgb(46, 204, 113));
             _uiConnect.Click += UiConnect_Click;
-            _uiDisconnect = CreateStyledButton("Disconnect", new Point(332, 114), new Size(135, 40), Color.FromArgb(231, 76, 60));
+            _uiDisconnect = FX3U_Connection.CreateStyledButton("Disconnect", new Point(332, 114), new Size(135, 40), Color.FromArgb(231, 76, 60));
             _uiDisconnect.Click += UiDisconnect_Click;
 
             grpPort.Controls.AddRange(new Control[] { lblPort, _uiPort, _uiRefreshPort, lblBaudrate, _uiBaudrate, lblData, _uiChkStatus, _uiLblStatus, _uiConnect, _uiDisconnect });
@@ -101,43 +101,18 @@ namespace Fx3U_Modbus
                 Label lblRegName = new Label() { Text = defaultLabels[i], Location = new Point(20, yPos + 3), Size = new Size(115, 24), ForeColor = Color.White, Font = new Font("Segoe UI", 9.5f, FontStyle.Bold) };
                 _uiReadD[i] = new TextBox() { Location = new Point(140, yPos), Size = new Size(105, 28), ReadOnly = true, BackColor = Color.FromArgb(15, 20, 25), ForeColor = Color.FromArgb(241, 196, 15), BorderStyle = BorderStyle.FixedSingle, Font = new Font("Consolas", 12.0f, FontStyle.Bold), TextAlign = HorizontalAlignment.Right, Text = "0" };
                 _uiWriteD[i] = new TextBox() { Location = new Point(260, yPos), Size = new Size(105, 28), BackColor = Color.FromArgb(15, 20, 25), ForeColor = Color.Cyan, BorderStyle = BorderStyle.FixedSingle, Font = new Font("Consolas", 12.0f, FontStyle.Bold), TextAlign = HorizontalAlignment.Right, Text = "0" };
-                _uiBtnWriteSingle[i] = CreateStyledButton($"Write D{i}", new Point(378, yPos), new Size(92, 28), Color.FromArgb(230, 126, 34));
+                _uiBtnWriteSingle[i] = FX3U_Connection.CreateStyledButton($"Write D{i}", new Point(378, yPos), new Size(92, 28), Color.FromArgb(230, 126, 34));
                 _uiBtnWriteSingle[i].Click += (s, e) => WriteSingleRegister(regIdx);
 
                 grpMonitor.Controls.AddRange(new Control[] { lblRegName, _uiReadD[i], _uiWriteD[i], _uiBtnWriteSingle[i] });
             }
 
-            _uiBtnReadAll = CreateStyledButton("Read D0-D3", new Point(178, 206), new Size(110, 34), Color.FromArgb(52, 152, 219));
+            _uiBtnReadAll = FX3U_Connection.CreateStyledButton("Read D0-D3", new Point(178, 206), new Size(110, 34), Color.FromArgb(52, 152, 219));
             _uiBtnReadAll.Click += (s, e) => ReadD0ToD3(false);
             grpMonitor.Controls.Add(_uiBtnReadAll);
 
             this.Controls.Add(grpPort);
             this.Controls.Add(grpMonitor);
-        }
-
-        /// <summary>
-        /// Builds a flat button whose text turns white on hover and goes back to the accent colour
-        /// on leave, as FX3U_Connection's buttons do.
-        /// </summary>
-        private Button CreateStyledButton(string text, Point location, Size size, Color accentColor)
-        {
-            Button btn = new Button() {
-                Text = text,
-                Location = location,
-                Size = size,
-                FlatStyle = FlatStyle.Flat,
-                BackColor = Color.FromArgb(45, 53, 63),
-                ForeColor = accentColor,
-                Font = new Font("Segoe UI", 9.5f, FontStyle.Bold),
-                Cursor = Cursors.Hand
-            };
-            btn.FlatAppearance.BorderSize = 1;
-            btn.FlatAppearance.BorderColor = accentColor;
-            btn.FlatAppearance.MouseOverBackColor = accentColor;
-            btn.FlatAppearance.MouseDownBackColor = Color.FromArgb(30, 37, 43);
-            btn.MouseEnter += (s, e) => btn.ForeColor = Color.White;
-            btn.MouseLeave += (s, e) => btn.ForeColor = accentColor;
-            return btn;
         }
 
         /// <summary>

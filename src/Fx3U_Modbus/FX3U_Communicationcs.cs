@@ -46,9 +46,9 @@ namespace Fx3U_Modbus
             _uiReadValue = CreateBox(new Point(130, 107), Yellow, true, "");
             _uiReadValue.Name = "txtReadValue";
 
-            Button btnRead = CreateStyledButton("Read", new Point(130, 148), new Size(95, 36), Blue);
+            Button btnRead = FX3U_Connection.CreateStyledButton("Read", new Point(130, 148), new Size(95, 36), Blue);
             btnRead.Click += (s, e) => ReadRegister();
-            Button btnWrite = CreateStyledButton("Write", new Point(235, 148), new Size(95, 36), Color.FromArgb(230, 126, 34));
+            Button btnWrite = FX3U_Connection.CreateStyledButton("Write", new Point(235, 148), new Size(95, 36), Color.FromArgb(230, 126, 34));
             btnWrite.Click += (s, e) => WriteRegister();
 
             _uiLblStatus = new Label() { Name = "lblStatus", Location = new Point(22, 194), Size = new Size(330, 42), ForeColor = Color.LightGray, Font = new Font("Segoe UI", 9.0f, FontStyle.Bold) };
@@ -71,42 +71,6 @@ namespace Fx3U_Modbus
             return new TextBox() { Location = location, Size = new Size(200, 28), ReadOnly = readOnly, BackColor = Color.FromArgb(15, 20, 25), ForeColor = color, BorderStyle = BorderStyle.FixedSingle, Font = new Font("Consolas", 12.0f, FontStyle.Bold), TextAlign = HorizontalAlignment.Right, Text = text };
         }
 
-        /// <summary>
-        /// Builds a flat button whose text turns white on hover and goes back to the accent colour
-        /// on leave, as FX3U_Connection's buttons do.
-        /// </summary>
-        private Button CreateStyledButton(string text, Point location, Size size, Color accentColor)
-        {
-            Button btn = new Button() {
-                Text = text,
-                Location = location,
-                Size = size,
-                FlatStyle = FlatStyle.Flat,
-                BackColor = Color.FromArgb(45, 53, 63),
-                ForeColor = accentColor,
-                Font = new Font("Segoe UI", 9.5f, FontStyle.Bold),
-                Cursor = Cursors.Hand
-            };
-            btn.FlatAppearance.BorderSize = 1;
-            btn.FlatAppearance.BorderColor = accentColor;
-            btn.FlatAppearance.MouseOverBackColor = accentColor;
-            btn.FlatAppearance.MouseDownBackColor = Color.FromArgb(30, 37, 43);
-            btn.MouseEnter += (s, e) => btn.ForeColor = Color.White;
-            btn.MouseLeave += (s, e) => btn.ForeColor = accentColor;
-            return btn;
-        }
-
-        /// <summary>
-        /// The same test as FX3U_Connection's: the status string, an open port and a master.
-        /// </summary>
-        private bool IsFx3uConnected()
-        {
-            return string.Equals(Form6AXIS.FX3U_RS485, "Connected", StringComparison.OrdinalIgnoreCase)
-                && Modbus_Driver._serialPort != null
-                && Modbus_Driver._serialPort.IsOpen
-                && Modbus_Driver.master != null;
-        }
-
         private void ShowStatus(string text, Color color)
         {
             _uiLblStatus.Text = text;
@@ -119,7 +83,7 @@ namespace Fx3U_Modbus
         private bool CanUseLink(out ushort register)
         {
             register = 0;
-            if (!IsFx3uConnected())
+            if (!FX3U_Connection.IsFx3uConnected())
             {
                 ShowStatus("ยังไม่ได้เชื่อมต่อ PLC FX3U (เปิด FX3U Connection ก่อน)", Yellow);
                 return false;

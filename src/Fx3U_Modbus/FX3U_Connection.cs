@@ -214,7 +214,7 @@ namespace Fx3U_Modbus
         /// Builds a flat button whose text turns white on hover and goes back to the accent colour
         /// on leave. The accent colour also sets the border and hover background.
         /// </summary>
-        private Button CreateStyledButton(string text, Point location, System.Drawing.Size size, Color accentColor)
+        internal static Button CreateStyledButton(string text, Point location, System.Drawing.Size size, Color accentColor)
         {
             Button btn = new Button() {
                 Text = text,
@@ -237,7 +237,7 @@ namespace Fx3U_Modbus
             return btn;
         }
 
-        private bool IsFx3uConnected()
+        internal static bool IsFx3uConnected()
         {
             // All four conditions must hold. A "Connected" status string alone does not count,
             // because the port may have closed or the master may be null. The string comparison
