@@ -13,13 +13,16 @@ namespace ROBOTARM6DOF.Tests
     /// <summary>
     /// The main window as the program starts it, with the shipped ParameterRobot.dat put in the
     /// program's folder (the test host's, Application.StartupPath) and no LastPosition.ini. Modal
-    /// dialogs are recorded in Dialogs and answered with Answer.
+    /// dialogs are recorded in Dialogs and answered with Answer; OnModal, if set, first sees each one
+    /// from inside its own message loop, so it can drive the dialog before the answer.
     /// </summary>
     internal sealed class MainForm : IDisposable
     {
         public readonly Form6AXIS Form;
         public readonly List<string> Dialogs = new List<string>();
         public DialogResult Answer = DialogResult.Cancel;
+        public Action<Form> OnModal;
+        private readonly HashSet<Form> _seen = new HashSet<Form>();
         private readonly System.Windows.Forms.Timer _closer = new System.Windows.Forms.Timer { Interval = 100 };
 
         public static string AppFile(string name) => Path.Combine(Application.StartupPath, name);
@@ -28,6 +31,7 @@ namespace ROBOTARM6DOF.Tests
         {
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ParameterRobot.dat"), AppFile("ParameterRobot.dat"), true);
             File.Delete(AppFile("LastPosition.ini"));
+            File.Delete(AppFile("config.json"));
         }
 
         public MainForm(bool reset = true)
@@ -35,10 +39,15 @@ namespace ROBOTARM6DOF.Tests
             if (reset) ResetAppFolder();
             _closer.Tick += (s, e) =>
             {
-                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
+                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal && _seen.Add(f)).ToList())
                 {
                     Dialogs.Add(f.Text + ": " + string.Join(" ", Texts(f)));
-                    f.DialogResult = Answer;
+                    f.BeginInvoke(new Action(() =>
+                    {
+                        try { OnModal?.Invoke(f); }
+                        catch (Exception ex) { Dialogs.Add("OnModal failed: " + ex); }
+                        if (f.Visible && f.DialogResult == DialogResult.None) f.DialogResult = Answer;
+                    }));
                 }
             };
             _closer.Start();
