@@ -459,10 +459,10 @@ namespace ROBOTARM6DOF
                 IniHelper.SaveToIni("Robot", "Type", (cboRobotType.SelectedIndex == 0 ? 1 : 2).ToString(), iniPath);
                 IniHelper.SaveToIni("Robot", "PositionLineaire", (cboLinPos.SelectedIndex == 1 ? 1 : 3).ToString(), iniPath);
 
-                double zMinVal = 450.0, rMinVal = 620.0, j5Val = 12.5;
-                double.TryParse(txtZMin.Text.Trim(), NumberStyles.Any, ci, out zMinVal);
-                double.TryParse(txtRMin.Text.Trim(), NumberStyles.Any, ci, out rMinVal);
-                double.TryParse(txtJ5Sing.Text.Trim(), NumberStyles.Any, ci, out j5Val);
+                double zMinVal, rMinVal, j5Val;
+                if (!double.TryParse(txtZMin.Text.Trim(), NumberStyles.Any, ci, out zMinVal)) zMinVal = 450.0;
+                if (!double.TryParse(txtRMin.Text.Trim(), NumberStyles.Any, ci, out rMinVal)) rMinVal = 620.0;
+                if (!double.TryParse(txtJ5Sing.Text.Trim(), NumberStyles.Any, ci, out j5Val)) j5Val = 12.5;
 
                 // The flags are written as 1 or 0, the numbers LoadSafetyConfig reads.
                 IniHelper.SaveToIni("SafetyZone", "Enable", chkSafetyEnable.Checked ? "1" : "0", iniPath);

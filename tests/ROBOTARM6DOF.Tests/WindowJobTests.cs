@@ -230,7 +230,7 @@ namespace ROBOTARM6DOF.Tests
             }
         }
 
-        [Fact(Skip = "fault: Form6AXIS.Config.cs:463-464 TryParse writes 0 over the fallbacks 450/620")]
+        [Fact]
         public void ParameterEditorKeepsItsSafetyFallbacksForUnreadableEntries()
         {
             using (var m = new MainForm())
