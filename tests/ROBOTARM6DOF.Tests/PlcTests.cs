@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using Devices;
@@ -156,6 +157,26 @@ namespace ROBOTARM6DOF.Tests
             ButtonOf(form, "Disconnect").PerformClick();
             Assert.Equal("Disconnected", Form6AXIS.FX2N_RS232);
             Assert.False(FX2N_RS232_Driver.IsConnected);
+        }
+
+        [Fact]
+        public void Fx3uConnectionConnectsAndReadsD0ToD3()
+        {
+            Fx3uPlc plc = StartFx3u();
+            plc.D[0] = 11; plc.D[3] = 44;
+            FX3U_Connection form = Show(new FX3U_Connection());
+            T Field<T>(string name) => (T)typeof(FX3U_Connection).GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(form);
+            Field<ComboBox>("_uiPort").SelectedItem = Fx3uPort;
+            // The success message box is modal: close it once it shows.
+            var closer = new System.Windows.Forms.Timer { Interval = 100 };
+            closer.Tick += (s, e) => { foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList()) f.Close(); };
+            closer.Start();
+            ButtonOf(form, "Connect").PerformClick();
+            closer.Stop();
+
+            Assert.Equal("Connected", Form6AXIS.FX3U_RS485);
+            TextBox[] read = Field<TextBox[]>("_uiReadD");
+            Assert.Equal(new[] { "11", "0", "0", "44" }, Array.ConvertAll(read, t => t.Text));
         }
 
         [Fact]
