@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using System.IO.Ports;
 using System.Windows.Forms;
 using ROBOTARM6DOF;
 
@@ -31,7 +30,7 @@ namespace Fx3U_Modbus
             // Ports are listed before the live link's port can be selected; UpdateConnectionUI
             // runs last so that the enabled states match the link.
             InitializeUI();
-            LoadAvailablePorts();
+            FX3U_Connection.LoadAvailablePorts(_uiPort);
             SyncCurrentSettingsToUI();
             UpdateConnectionUI();
         }
@@ -59,7 +58,7 @@ namespace Fx3U_Modbus
             Label lblPort = new Label() { Text = "COM Port :", Location = new Point(22, 34), Size = new Size(95, 24), ForeColor = Color.LightGray, Font = new Font("Segoe UI", 9.5f, FontStyle.Bold) };
             _uiPort = new ComboBox() { Location = new Point(125, 31), Size = new Size(165, 28), DropDownStyle = ComboBoxStyle.DropDownList, BackColor = Color.FromArgb(15, 20, 25), ForeColor = Color.Cyan, FlatStyle = FlatStyle.Flat, Font = new Font("Consolas", 11.0f, FontStyle.Bold) };
             _uiRefreshPort = FX3U_Connection.CreateStyledButton("Refresh", new Point(300, 30), new Size(85, 28), Color.FromArgb(52, 152, 219));
-            _uiRefreshPort.Click += (s, e) => LoadAvailablePorts();
+            _uiRefreshPort.Click += (s, e) => FX3U_Connection.LoadAvailablePorts(_uiPort);
 
             Label lblBaudrate = new Label() { Text = "Baudrate :", Location = new Point(22, 72), Size = new Size(95, 24), ForeColor = Color.LightGray, Font = new Font("Segoe UI", 9.5f, FontStyle.Bold) };
             _uiBaudrate = new ComboBox() { Location = new Point(125, 69), Size = new Size(165, 28), DropDownStyle = ComboBoxStyle.DropDownList, BackColor = Color.FromArgb(15, 20, 25), ForeColor = Color.Cyan, FlatStyle = FlatStyle.Flat, Font = new Font("Consolas", 11.0f, FontStyle.Bold) };
@@ -122,27 +121,6 @@ namespace Fx3U_Modbus
         {
             return string.Equals(Form6AXIS.FX2N_RS232, "Connected", StringComparison.OrdinalIgnoreCase)
                 && FX2N_RS232_Driver.IsConnected;
-        }
-
-        private void LoadAvailablePorts()
-        {
-            // The previous selection is kept if that port still exists; otherwise the first port
-            // is chosen.
-            string currentSelected = _uiPort.SelectedItem as string;
-            _uiPort.Items.Clear();
-
-            string[] ports = SerialPort.GetPortNames();
-            Array.Sort(ports, StringComparer.OrdinalIgnoreCase);
-            _uiPort.Items.AddRange(ports);
-
-            if (!string.IsNullOrEmpty(currentSelected) && _uiPort.Items.Contains(currentSelected))
-            {
-                _uiPort.SelectedItem = currentSelected;
-            }
-            else if (_uiPort.Items.Count > 0)
-            {
-                _uiPort.SelectedIndex = 0;
-            }
         }
 
         /// <summary>

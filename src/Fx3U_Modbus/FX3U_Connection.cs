@@ -258,11 +258,19 @@ namespace Fx3U_Modbus
 
         private void LoadAvailablePorts()
         {
+            LoadAvailablePorts(_uiPort);
+        }
+
+        /// <summary>
+        /// Fills a port list with this machine's serial ports (FX2N_Connection uses it too).
+        /// </summary>
+        internal static void LoadAvailablePorts(ComboBox portList)
+        {
             // The previous selection is kept across a refresh if that port still exists; otherwise
             // the first port is chosen. An empty list leaves nothing selected, which Connect
             // rejects.
-            string currentSelected = _uiPort.SelectedItem as string;
-            _uiPort.Items.Clear();
+            string currentSelected = portList.SelectedItem as string;
+            portList.Items.Clear();
 
             string[] ports = SerialPort.GetPortNames();
             // GetPortNames does not guarantee any order. The ordinal sort puts "COM10" before
@@ -270,16 +278,16 @@ namespace Fx3U_Modbus
             Array.Sort(ports, StringComparer.OrdinalIgnoreCase);
             foreach (string port in ports)
             {
-                _uiPort.Items.Add(port);
+                portList.Items.Add(port);
             }
 
-            if (!string.IsNullOrEmpty(currentSelected) && _uiPort.Items.Contains(currentSelected))
+            if (!string.IsNullOrEmpty(currentSelected) && portList.Items.Contains(currentSelected))
             {
-                _uiPort.SelectedItem = currentSelected;
+                portList.SelectedItem = currentSelected;
             }
-            else if (_uiPort.Items.Count > 0)
+            else if (portList.Items.Count > 0)
             {
-                _uiPort.SelectedIndex = 0;
+                portList.SelectedIndex = 0;
             }
         }
 
