@@ -445,6 +445,7 @@ namespace ROBOTARM6DOF
 
         private void iOMONITORMenu_Click(object sender, EventArgs e)
         {
+            OpenAndStartFormIMC();
         }
 
         private void cONFIGToolStripMenuItem_Click(object sender, EventArgs e)

@@ -694,7 +694,7 @@ namespace ROBOTARM6DOF
 
         public void OpenAndStartFormIMC()
         {
-
+            _imcCtrl.OpenDiagnosticWindow();
         }
 
 

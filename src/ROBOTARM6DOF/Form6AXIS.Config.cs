@@ -222,6 +222,7 @@ namespace ROBOTARM6DOF
             topPnl.Controls.Add(txtJ5Sing);
             topPnl.Controls.Add(chkAutoSingularity);
             topPnl.Controls.Add(chkSCurve);
+            lblKinematicsPreview.SendToBack();
 
             DataGridView dgv = new DataGridView()
             {

@@ -321,7 +321,7 @@ namespace ROBOTARM6DOF
                 {
                     string driveType = drive.DriveType == System.IO.DriveType.Removable ? "USB Flash Drive" : "SSD / HDD";
                     string displayName = string.IsNullOrEmpty(drive.VolumeLabel) ? "Local Disk" : drive.VolumeLabel;
-                    cmbDrives.Items.Add($"{drive.Name.Substring(0, 2)} - {displayName} ({driveType})");
+                    cmbDrives.Items.Add($"{drive.Name.Substring(0, Math.Min(2, drive.Name.Length))} - {displayName} ({driveType})");
                 }
             }
             if (cmbDrives.Items.Count > 0) cmbDrives.SelectedIndex = 0;

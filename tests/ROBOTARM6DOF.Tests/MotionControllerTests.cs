@@ -188,32 +188,5 @@ namespace ROBOTARM6DOF.Tests
                 Assert.Equal(nics[i].OperationalStatus == OperationalStatus.Up, cards[i].Contains("เสียบสาย LAN แล้ว"));
             }
         }
-
-        [Fact]
-        public void DiagnosticWindowShowsTheLogOnAControllerNotConnected()
-        {
-            IniHelper.WriteToIni("Robot", "ControlType", "IMC3xx2E", DatPath);
-            _ctrl = new IMCController();
-            _ctrl.OpenDiagnosticWindow();
-            Form form = Application.OpenForms.Cast<Form>().Single(f => f.Text == "IMC Diagnostic");
-            try
-            {
-                Thread worker = new Thread(() => IMCController.LogDiag("diag line from the servo loop"));
-                worker.Start();
-                worker.Join();
-                for (int i = 0; i < 40; i++)
-                {
-                    Application.DoEvents();
-                    Thread.Sleep(10);
-                }
-                string text = string.Join("\n", form.Controls.Cast<Control>().Select(c => c.Text));
-                Assert.Contains("ยังไม่ได้เชื่อมต่อ", text);
-                Assert.Contains("diag line from the servo loop", text);
-            }
-            finally
-            {
-                form.Close();
-            }
-        }
     }
 }

@@ -114,13 +114,28 @@ namespace ROBOTARM6DOF.Tests
         }
 
         [Fact]
-        public void ControlOnConfigAndARobotFileRunWithControlOnStopAtTheLicence()
+        public void ControlOnConfigAndARobotFileRunWithControlOnStopAtTheLicenceAndTheDongleRefusesAMadeUpPassword()
         {
             string nc = MainForm.AppFile("licence-gate.nc");
             File.WriteAllText(nc, "G1 X0 Y0 Z0\n");
             using (var m = new MainForm())
             {
-                m.OnModal = f => Choose(f, nc);
+                bool dongleTried = false, activationStayed = false;
+                m.OnModal = f =>
+                {
+                    if (f.Text.StartsWith("Software Activation") && !dongleTried)
+                    {
+                        dongleTried = true;
+                        ((Button)Find(f, "USB Dongle")).PerformClick();
+                        activationStayed = f.Visible;
+                    }
+                    else if (f.Text.StartsWith("Hardware Registration"))
+                    {
+                        All(f).OfType<TextBox>().Single().Text = "MADE-UP-PASSWORD";
+                        ((Button)Find(f, "REGISTER")).PerformClick();
+                    }
+                    else Choose(f, nc);
+                };
                 m.Click("controlONToolStripMenuItem");
                 m.Click("Cont_OFF");
                 m.Click("cONFIGToolStripMenuItem");
@@ -128,6 +143,9 @@ namespace ROBOTARM6DOF.Tests
                 m.Get<CheckBox>("checkCont").Checked = true;
                 m.Click("MenuRUNGCODE");
                 Assert.Equal(4, m.Dialogs.Count(d => d.StartsWith("Software Activation")));
+                Assert.Equal(new[] { "Hardware Registration (Admin Only)", "Error" }, m.Dialogs.Skip(1).Take(2).Select(d => d.Substring(0, d.IndexOf(':'))));
+                Assert.True(activationStayed);
+                Assert.True(m.Form.Visible);
                 Assert.Contains(m.Dialogs, d => d.StartsWith("Select Robot / RoboDK G-Code File"));
                 Assert.False(m.Get<IMCController>("_imcCtrl").IsConnected);
                 Assert.Empty(Application.OpenForms.OfType<FormSetup>());
@@ -213,6 +231,8 @@ namespace ROBOTARM6DOF.Tests
             {
                 SaveFromEditor(m, f =>
                 {
+                    foreach (Control c in new[] { Find(f, "Safety Zone"), After<TextBox>(f, "Z_Min:") })
+                        Assert.Same(c, c.Parent.GetChildAtPoint(new System.Drawing.Point(c.Left + c.Width / 2, c.Top + c.Height / 2)));
                     ((CheckBox)Find(f, "Safety Zone")).Checked = false;
                     After<TextBox>(f, "Z_Min:").Text = "55.5";
                     After<TextBox>(f, "R_Min:").Text = "140";
@@ -241,6 +261,29 @@ namespace ROBOTARM6DOF.Tests
                     After<TextBox>(f, "R_Min:").Text = "";
                 });
                 Assert.Equal(new[] { "450", "620" }, new[] { "Z_Min", "R_Min" }.Select(k => Dat("SafetyZone", k)));
+            }
+        }
+
+        [Fact]
+        public void IoMonitorShowsTheMainControllersStateAndTheServoLoopsLog()
+        {
+            using (var m = new MainForm())
+            {
+                m.Click("iOMONITORMenu");
+                Form form = Application.OpenForms.Cast<Form>().Single(f => f.Text == "IMC Diagnostic");
+                try
+                {
+                    var worker = new System.Threading.Thread(() => IMCController.LogDiag("diag line from the servo loop"));
+                    worker.Start();
+                    worker.Join();
+                    Func<string> text = () => string.Join("\n", form.Controls.Cast<Control>().Select(c => c.Text));
+                    Assert.True(MainForm.Pump(() => text().Contains("diag line from the servo loop"), 5000), text());
+                    Assert.StartsWith("EtherCAT (IMC3xx2E) : ยังไม่ได้เชื่อมต่อ", form.Controls[1].Text);
+                }
+                finally
+                {
+                    form.Close();
+                }
             }
         }
 
