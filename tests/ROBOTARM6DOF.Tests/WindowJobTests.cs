@@ -231,10 +231,12 @@ namespace ROBOTARM6DOF.Tests
             {
                 SaveFromEditor(m, f =>
                 {
-                    foreach (Control c in new[] { Find(f, "Safety Zone"), After<TextBox>(f, "Z_Min:") })
+                    var safety = (CheckBox)Find(f, "Safety Zone");
+                    var zMin = After<TextBox>(f, "Z_Min:");
+                    foreach (Control c in new Control[] { safety, zMin })
                         Assert.Same(c, c.Parent.GetChildAtPoint(new System.Drawing.Point(c.Left + c.Width / 2, c.Top + c.Height / 2)));
-                    ((CheckBox)Find(f, "Safety Zone")).Checked = false;
-                    After<TextBox>(f, "Z_Min:").Text = "55.5";
+                    safety.Checked = false;
+                    zMin.Text = "55.5";
                     After<TextBox>(f, "R_Min:").Text = "140";
                     After<ComboBox>(f, "SCARA Z-Axis:").SelectedIndex = 1;
                 });
