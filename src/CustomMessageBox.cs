@@ -100,12 +100,30 @@ public static class CustomMessageBox
                 buttonPanel.Controls.Add(btnOK);
                 form.AcceptButton = btnOK; // 回车键默认触发
             }
+            else
+            {
+                // YesNo, OKCancel, RetryCancel and AbortRetryIgnore: added last button first, so
+                // they read left to right on screen, and the last one (No, Cancel or Ignore)
+                // answers Escape.
+                DialogResult[] results = buttons == MessageBoxButtons.YesNo ? new[] { DialogResult.Yes, DialogResult.No }
+                    : buttons == MessageBoxButtons.OKCancel ? new[] { DialogResult.OK, DialogResult.Cancel }
+                    : buttons == MessageBoxButtons.RetryCancel ? new[] { DialogResult.Retry, DialogResult.Cancel }
+                    : new[] { DialogResult.Abort, DialogResult.Retry, DialogResult.Ignore };
+                for (int i = results.Length - 1; i >= 0; i--)
+                {
+                    buttonPanel.Controls.Add(CreateButton(results[i].ToString(), results[i], form));
+                }
+                form.CancelButton = (Button)buttonPanel.Controls[0];
+            }
 
             // 将主布局加入窗体
             form.Controls.Add(mainLayout);
 
             // 显示窗体并等待结果
             result = form.ShowDialog(owner);
+            // Disposing the form leaves its font and the icon bitmap to the finalizer.
+            iconBox.Image?.Dispose();
+            form.Font.Dispose();
             return result;
         }
     }

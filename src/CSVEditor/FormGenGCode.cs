@@ -484,10 +484,9 @@ namespace CSVEditor
                     // wave value 0.1 before the current distance.
                     if ((Math.Sign(currentWave - prevWave) != Math.Sign(prevWave - GetPreviousWave(totalDist, pitch, weaveType))) && Math.Abs(currentWave) > 0.95)
                     {
-                        // dwellMs is formatted with the current culture, not the invariant culture
-                        // used for parsing. On a system with a comma decimal separator, 2.5 prints
-                        // as P2,5.
-                        gcodeOutput.AppendLine($"N{lineNum:D4} G4 P{dwellMs}");
+                        // dwellMs is formatted with the invariant culture used for parsing, so 2.5
+                        // prints as P2.5 whatever the system's decimal separator.
+                        gcodeOutput.AppendLine(FormattableString.Invariant($"N{lineNum:D4} G4 P{dwellMs}"));
                         lineNum += 10;
                     }
                 }

@@ -664,8 +664,15 @@ namespace CSVEditor
                 if (!IsWspRunning || !_isBusyRunningFile) return;
 
                 // The table can be edited while a program runs, so the stored index is checked
-                // against the current row count.
-                if (CSV.CSVDT == null || _currentRunningRowIndex < 0 || _currentRunningRowIndex >= CSV.CSVDT.Rows.Count) return;
+                // against the current row count. A row that is gone ends the chain and frees the
+                // poll for the next command.
+                if (CSV.CSVDT == null || _currentRunningRowIndex < 0 || _currentRunningRowIndex >= CSV.CSVDT.Rows.Count)
+                {
+                    _isBusyRunningFile = false;
+                    _isJumpingFromGoLn = false;
+                    _currentRunningRowIndex = -1;
+                    return;
+                }
 
                 DataRow finishedRow = CSV.CSVDT.Rows[_currentRunningRowIndex];
                 string goLnText = finishedRow[2]?.ToString().Trim() ?? "0";

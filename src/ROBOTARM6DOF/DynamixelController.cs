@@ -255,8 +255,9 @@ namespace ROBOTARM6DOF
                     PulsesPerDegree[i] = (ppr * gear) / 360.0;
                     // The value is rounded, so 0.4 means not inverted and 0.6 means inverted.
                     InvertDirection[i] = ((int)Math.Round(invert) != 0);
-                    // Clamped into 0..4095 on load. Example: a stored 5000 becomes 4095.
-                    _zeroOffsetPulses[i] = Math.Max(0, Math.Min(4095, (int)Math.Round(home)));
+                    // Taken as stored: set zero on a multi-turn axis or near a range edge gives an
+                    // offset below 0 or above 4095, and the zero must stay where it was set.
+                    _zeroOffsetPulses[i] = (int)Math.Round(home);
 
                     HasCurrentLimit[i] = hasCur;
                     PwmLimit[i] = (ushort)Math.Max(0, Math.Min(885, pwm));
@@ -574,13 +575,18 @@ namespace ROBOTARM6DOF
                 {
                     if (ReadInt32(id, ADDR_PRESENT_POSITION, out int act))
                     {
-                        EncPosPulses[i] = act;
-                        CurPosPulses[i] = act;
-                        _goalPosPulses[i] = act;
-                        _interpStartPulses[i] = act;
-                        _interpCurPulses[i] = act;
-                        _interpTargetPulses[i] = act;
-                        _queueTailPulses[i] = act;
+                        // A live update runs on the loop thread while the UI may queue a move, so
+                        // the motion state is written under the command lock.
+                        lock (_cmdLock)
+                        {
+                            EncPosPulses[i] = act;
+                            CurPosPulses[i] = act;
+                            _goalPosPulses[i] = act;
+                            _interpStartPulses[i] = act;
+                            _interpCurPulses[i] = act;
+                            _interpTargetPulses[i] = act;
+                            _queueTailPulses[i] = act;
+                        }
                     }
                 }
 
@@ -861,7 +867,16 @@ namespace ROBOTARM6DOF
                             }
                         }
                     }
-                    catch { }
+                    catch (Exception ex)
+                    {
+                        // A failed bus write or read is logged, and every goal counts as unsent
+                        // again, so the next tick sends the goals once more.
+                        IMCController.LogDiag("[DXL] " + ex.Message);
+                        lock (_cmdLock)
+                        {
+                            for (int i = 0; i < 6; i++) _lastSentPulses[i] = int.MinValue;
+                        }
+                    }
 
                     nextLoopEndMs += 5.0;
                     double waitMs = nextLoopEndMs - sw.Elapsed.TotalMilliseconds;
@@ -1188,14 +1203,15 @@ namespace ROBOTARM6DOF
         }
 
         /// <summary>
-        /// The running segment continues. Only the waiting segments are dropped.
+        /// The running segment continues. Only the waiting segments are dropped, so the next move
+        /// is queued from the running segment's target.
         /// </summary>
         public void ClearMotionQueue()
         {
             lock (_cmdLock)
             {
                 _motionQueue.Clear();
-                Array.Copy(_interpCurPulses, _queueTailPulses, 6);
+                Array.Copy(_isInterpolating ? _interpTargetPulses : _interpCurPulses, _queueTailPulses, 6);
             }
         }
 

@@ -8,6 +8,7 @@
  * fresh connection; both locks are static and shared by every instance.
  */
 using System;
+using System.Linq;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
@@ -17,9 +18,10 @@ using System.Threading.Tasks;
 
 namespace ROBOTARM6DOF
 {
-    public class FluidNCClient
+    public class FluidNCClient : IDisposable
     {
-        private readonly string _ip = "192.168.0.1";
+        // [FluidNC] Host of ParameterRobot.dat, 192.168.0.1 when the key is missing.
+        private readonly string _ip = IniHelper.GetFromIni("FluidNC", "Host", System.IO.Path.Combine(Application.StartupPath, "ParameterRobot.dat"), "192.168.0.1");
         private readonly int _port = 23;
         /// <summary>
         /// ConnectAsync reuses this pair only when both are set and the client reports Connected.
@@ -44,6 +46,17 @@ namespace ROBOTARM6DOF
 
         public FluidNCClient()
         {
+        }
+
+        /// <summary>
+        /// Closes the connection. A later send connects again.
+        /// </summary>
+        public void Dispose()
+        {
+            _stream?.Dispose();
+            _stream = null;
+            _tcpClient?.Close();
+            _tcpClient = null;
         }
 
         /// <summary>
@@ -200,9 +213,10 @@ namespace ROBOTARM6DOF
                         }
                         else
                         {
-                            // This is a plain substring test over everything received so far, not
-                            // a check of whole lines.
-                            if (currentResponse.Contains("ok") || currentResponse.Contains("error") || currentResponse.Contains(">"))
+                            // Only a whole line that is "ok" or starts with "error" ends the reply,
+                            // so a file name or message holding those letters does not.
+                            string[] replyLines = currentResponse.Split('\n');
+                            if (replyLines.Take(replyLines.Length - 1).Any(l => l.Trim() == "ok" || l.Trim().StartsWith("error")) || currentResponse.Contains(">"))
                             {
                                 break;
                             }
@@ -232,8 +246,8 @@ namespace ROBOTARM6DOF
 
         /// <summary>
         /// Writes the single raw byte 0x85 with no terminator and reads no reply. Like
-        /// SendFastCmdAsync, it does nothing when no connection can be made, and a write failure
-        /// only clears _stream.
+        /// SendFastCmdAsync, it does nothing when no connection can be made. A write failure clears
+        /// _stream and is thrown to the caller, since the jog may still be running.
         /// </summary>
         public async Task SendJogCancelAsync()
         {
@@ -249,6 +263,7 @@ namespace ROBOTARM6DOF
                 catch
                 {
                     _stream = null;
+                    throw;
                 }
                 finally
                 {

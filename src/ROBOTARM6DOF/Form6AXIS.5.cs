@@ -15,8 +15,8 @@ namespace ROBOTARM6DOF
     public partial class Form6AXIS : Form
     {
         /// <summary>
-        /// Fire-and-forget: callers do not await this, and any exception from the controller is
-        /// swallowed, so a failed send leaves no trace here.
+        /// Fire-and-forget: callers do not await this, so an exception from the controller is
+        /// shown as an alert here.
         /// </summary>
         private async void SendPositionToController(string cmdType = "G1")
         {
@@ -53,8 +53,9 @@ namespace ROBOTARM6DOF
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                ShowAlert("ส่งคำสั่งไปยังคอนโทรลเลอร์ไม่สำเร็จ: " + ex.Message, "Controller Error", MessageBoxIcon.Error);
             }
             finally
             {

@@ -289,6 +289,14 @@ namespace ROBOTARM6DOF
                 try
                 {
                     var client = await _pcServer.AcceptTcpClientAsync();
+                    // Only the addresses listed in [MobileServer] AllowedClients (this machine by
+                    // default) may send commands; any other host is closed at once.
+                    string allowed = IniHelper.GetFromIni("MobileServer", "AllowedClients", AppDataFile("ParameterRobot.dat"), "127.0.0.1");
+                    if (Array.IndexOf(allowed.Replace(" ", "").Split(','), ((System.Net.IPEndPoint)client.Client.RemoteEndPoint).Address.ToString()) < 0)
+                    {
+                        client.Close();
+                        continue;
+                    }
                     var mobileClient = client;
                     System.Threading.Tasks.Task.Run(() => HandleMobileData(mobileClient));
                 }
@@ -306,16 +314,23 @@ namespace ROBOTARM6DOF
             using (var stream = client.GetStream())
             {
                 byte[] buffer = new byte[2048];
+                char[] chars = new char[buffer.Length];
+                var decoder = System.Text.Encoding.UTF8.GetDecoder();
+                string pending = "";
                 int bytesRead;
 
                 try
                 {
                     while (_isServerRunning && (bytesRead = await stream.ReadAsync(buffer, 0, buffer.Length)) > 0)
                     {
-                        string rawPayload = System.Text.Encoding.UTF8.GetString(buffer, 0, bytesRead);
+                        string rawPayload = pending + new string(chars, 0, decoder.GetChars(buffer, 0, bytesRead, chars, 0));
+                        // Only whole lines are commands: the text after the last line break waits
+                        // for the rest of its line in the next read.
+                        int lineEnd = rawPayload.LastIndexOfAny(new[] { '\r', '\n' }) + 1;
+                        pending = rawPayload.Substring(lineEnd);
 
                         // รองรับการรับหลายคำสั่งต่อเนื่อง (Batch)
-                        string[] packets = rawPayload.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
+                        string[] packets = rawPayload.Substring(0, lineEnd).Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
 
                         foreach (var pkt in packets)
                         {

@@ -315,9 +315,9 @@ namespace ROBOTARM6DOF
                 if (CalculateRobotFK(currentJoints, out fkX, out fkY, out fkZ_fresh, out fkRX, out fkRY, out fkRZ))
                 {
                     // หาคำสั่งแกน Z แบบสัมพัทธ์ แม้ว่าไฟล์จะเป็น Absolute Z=220 ก็ตาม
-                    double targetZ_abs = hasVal[2] ? parsed[2] : fkZ_fresh;
+                    double targetZ_abs = hasVal[2] ? parsed[2] : (double.IsNaN(_roboDkLastCartesianZ) ? 220.0 : _roboDkLastCartesianZ);
                     // With no earlier Z, Z=250 moves by 30 and a following Z=240 moves by -10. A
-                    // line without Z uses the current FK Z as its target.
+                    // line without Z keeps the file's last Z (220 before any), so it moves by 0.
                     double deltaZ = double.IsNaN(_roboDkLastCartesianZ) ? (targetZ_abs - 220.0) : (targetZ_abs - _roboDkLastCartesianZ);
                     // The new Z is stored before IK runs, so it stays stored even when IK fails
                     // and no move happens.

@@ -544,6 +544,7 @@ namespace ROBOTARM6DOF
 
             // With no owner given, this form owns the dialog.
             dxlForm.ShowDialog(owner ?? this);
+            dxlForm.Dispose();
         }
     }
 }

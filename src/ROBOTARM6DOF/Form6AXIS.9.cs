@@ -169,7 +169,8 @@ namespace ROBOTARM6DOF
             cboLinPos.DropDownStyle = ComboBoxStyle.DropDownList;
             cboLinPos.Items.Add(RobotLanguage.GetString("ALIGNED_FRONT_AXIS_OPTION"));
             cboLinPos.Items.Add(RobotLanguage.GetString("STACKED_COLUMN_AXIS_OPTION"));
-            cboLinPos.SelectedIndex = (linPos == 1) ? 0 : 1;
+            // Index 1 is PosLin 1 and index 0 PosLin 3, as Apply writes them.
+            cboLinPos.SelectedIndex = (linPos == 1) ? 1 : 0;
             src.ApplyAppearance(cboLinPos);
             editorForm.Controls.Add(cboLinPos);
 
@@ -389,6 +390,7 @@ namespace ROBOTARM6DOF
             {
                 cboLinPos.Enabled = (cboRobotType.SelectedIndex == 0);
             };
+            cboLinPos.Enabled = (cboRobotType.SelectedIndex == 0);
             cboRobotType.SelectedIndexChanged += delegate(object s, EventArgs ev) { updatePreview(); };
             cboLinPos.SelectedIndexChanged += delegate(object s, EventArgs ev) { updatePreview(); };
             // Edits to the editable cells also refresh the preview.
@@ -417,15 +419,19 @@ namespace ROBOTARM6DOF
             lblKinematicsPreview.Text = RobotLanguage.GetString("KINEMATICS_PREVIEW_UNAVAILABLE");
             editorForm.Controls.Add(lblKinematicsPreview);
 
-            // The grid is always seeded from these fixed rows, not from the parameter file. Apply
-            // therefore writes these values, plus any edits, into the Element sections.
-            dgv.Rows.Add(RobotLanguage.GetString("DEFAULT_BASE_LINK_NAME"), "BASE.stl", "-160", "160", "0.00", "0.00", "0.00", "0", "0", "1", "1", "0", "-1895232", "0.0", "50.0", "0");
-            dgv.Rows.Add(RobotLanguage.GetString("DEFAULT_J1_NAME"), "J1.stl", "-100", "100", "0.00", "0.00", "0.00", "0", "0", "1", "0", "1", "-12582849", "121392", "5.63", "1");
-            dgv.Rows.Add(RobotLanguage.GetString("DEFAULT_J2_NAME"), "J2.STL", "-118", "118", "5.00", "0.00", "0.00", "0", "0", "1", "1", "3", "-12582656", "151740", "5.625", "0");
-            dgv.Rows.Add(RobotLanguage.GetString("DEFAULT_J3_NAME"), "J3.STL", "-225", "45", "-5.00", "140.00", "0.00", "0", "0", "1", "1", "4", "-12566464", "151740", "5.625", "0");
-            dgv.Rows.Add(RobotLanguage.GetString("DEFAULT_J4_NAME"), "J4.STL", "-180", "180", "29.00", "0.00", "0.00", "1", "0", "0", "1", "5", "-65485", "103600", "8.0", "1");
-            dgv.Rows.Add(RobotLanguage.GetString("DEFAULT_J5_NAME"), "J5.STL", "-240", "230", "34.60", "0.00", "0.00", "0", "0", "1", "1", "6", "-16711936", "103600", "8.0", "0");
-            dgv.Rows.Add(RobotLanguage.GetString("DEFAULT_EE_NAME"), "GRIPPER.STL", "-160", "160", "132.70", "0.00", "0.00", "1", "0", "0", "0", "7", "-4586948", "0", "1.0", "0");
+            // These fixed rows are the defaults. Every cell whose key the parameter file holds in
+            // its Element section is replaced below, so Apply writes the saved model back, plus any
+            // edits.
+            dgv.Rows.Add(RobotLanguage.GetString("DEFAULT_BASE_LINK_NAME"), "BASE.stl", "-160", "160", "0.00", "0.00", "0.00", "0", "0", "1", "1", "0", "0.0", "50.0", "0");
+            dgv.Rows.Add(RobotLanguage.GetString("DEFAULT_J1_NAME"), "J1.stl", "-100", "100", "0.00", "0.00", "0.00", "0", "0", "1", "0", "1", "121392", "5.63", "1");
+            dgv.Rows.Add(RobotLanguage.GetString("DEFAULT_J2_NAME"), "J2.STL", "-118", "118", "5.00", "0.00", "0.00", "0", "0", "1", "1", "3", "151740", "5.625", "0");
+            dgv.Rows.Add(RobotLanguage.GetString("DEFAULT_J3_NAME"), "J3.STL", "-225", "45", "-5.00", "140.00", "0.00", "0", "0", "1", "1", "4", "151740", "5.625", "0");
+            dgv.Rows.Add(RobotLanguage.GetString("DEFAULT_J4_NAME"), "J4.STL", "-180", "180", "29.00", "0.00", "0.00", "1", "0", "0", "1", "5", "103600", "8.0", "1");
+            dgv.Rows.Add(RobotLanguage.GetString("DEFAULT_J5_NAME"), "J5.STL", "-240", "230", "34.60", "0.00", "0.00", "0", "0", "1", "1", "6", "103600", "8.0", "0");
+            dgv.Rows.Add(RobotLanguage.GetString("DEFAULT_EE_NAME"), "GRIPPER.STL", "-160", "160", "132.70", "0.00", "0.00", "1", "0", "0", "0", "7", "0", "1.0", "0");
+            for (int i = 0; i <= 6; i++)
+                foreach (DataGridViewColumn col in dgv.Columns)
+                    dgv.Rows[i].Cells[col.Name].Value = IniHelper.GetFromIni("Element" + i, col.Name, iniPath, dgv.Rows[i].Cells[col.Name].Value?.ToString());
 
             editorForm.Controls.Add(dgv);
 
@@ -438,16 +444,16 @@ namespace ROBOTARM6DOF
 
             Label lblNetCardIndex = new Label();
             lblNetCardIndex.Text = "Open card list to select (NetCardIndex = " + imcNetCardIndex + ")";
-            lblNetCardIndex.Location = new Point(15, 175); lblNetCardIndex.AutoSize = true;
+            lblNetCardIndex.Location = new Point(380, 395); lblNetCardIndex.AutoSize = true;
             editorForm.Controls.Add(lblNetCardIndex);
             Label lblNetCardName = new Label();
             // A blank stored adapter name shows the automatic-search text in its place.
             lblNetCardName.Text = "อาดาปเตอร์แสดงผล: " + (string.IsNullOrWhiteSpace(imcNetCardName) ? "ค้นหาการ์ด IMC อัตโนมัติ" : imcNetCardName);
-            lblNetCardName.Location = new Point(15, 197); lblNetCardName.AutoSize = true;
+            lblNetCardName.Location = new Point(380, 417); lblNetCardName.AutoSize = true;
             editorForm.Controls.Add(lblNetCardName);
             Label lblBoardIdShow = new Label();
             lblBoardIdShow.Text = RobotLanguage.GetString("CARD_ID_COMPUTED_FROM_LIST_CONTROL5_LABEL");
-            lblBoardIdShow.Location = new Point(15, 220); lblBoardIdShow.AutoSize = true;
+            lblBoardIdShow.Location = new Point(380, 440); lblBoardIdShow.AutoSize = true;
             editorForm.Controls.Add(lblBoardIdShow);
 
             Button btnApply = new Button();
@@ -501,10 +507,11 @@ namespace ROBOTARM6DOF
                     dgv.EndEdit();
 
                     // Text that does not parse falls back to 0 mm for Z, 120 mm for R and 3 deg
-                    // for J5. R and J5 are clamped at 0, so "-5" is saved as 0.
-                    double inputZMin; double safeZMin = double.TryParse(txtZMin.Text, NumberStyles.Any, ci, out inputZMin) ? inputZMin : 0.0;
-                    double inputRMin; double safeRMin = double.TryParse(txtRMin.Text, NumberStyles.Any, ci, out inputRMin) ? Math.Max(0, inputRMin) : 120.0;
-                    double inputJ5; double safeJ5 = double.TryParse(txtJ5Sing.Text, NumberStyles.Any, ci, out inputJ5) ? Math.Max(0, inputJ5) : 3.0;
+                    // for J5. R and J5 are clamped at 0, so "-5" is saved as 0. A decimal comma,
+                    // which the key filters let through, reads as a decimal point.
+                    double inputZMin; double safeZMin = double.TryParse(txtZMin.Text.Replace(',', '.'), NumberStyles.Any, ci, out inputZMin) ? inputZMin : 0.0;
+                    double inputRMin; double safeRMin = double.TryParse(txtRMin.Text.Replace(',', '.'), NumberStyles.Any, ci, out inputRMin) ? Math.Max(0, inputRMin) : 120.0;
+                    double inputJ5; double safeJ5 = double.TryParse(txtJ5Sing.Text.Replace(',', '.'), NumberStyles.Any, ci, out inputJ5) ? Math.Max(0, inputJ5) : 3.0;
 
                     // The file is rewritten in full below. Keys this dialog does not edit are read
                     // back from it first so they survive the rewrite.
@@ -697,6 +704,7 @@ namespace ROBOTARM6DOF
             };
 
             editorForm.ShowDialog(this);
+            editorForm.Dispose();
         }
 
         /// <summary>
@@ -900,10 +908,11 @@ namespace ROBOTARM6DOF
                         double gear = double.TryParse(r.Cells["GearRatio"].Value?.ToString(), NumberStyles.Any, ci, out grParsed) && grParsed > 0 ? grParsed : 1.0;
                         double ppdVal = (ppr * gear) / 360.0;
                         int invDir = (int.TryParse(r.Cells["InvertDir"].Value?.ToString(), out int inv) && inv != 0) ? 1 : 0;
-                        // Home offset is clamped to 0 to 4095 and PWM to 0 to 885. For example,
-                        // "5000" saves as 4095 and "-3" as 0. Text that does not parse gives 2048
-                        // and 885.
-                        int homeOff = int.TryParse(r.Cells["HomeOffset"].Value?.ToString(), out int hmo) ? Math.Max(0, Math.Min(4095, hmo)) : 2048;
+                        // PWM is clamped to 0 to 885: "1000" saves as 885 and "-3" as 0. The home
+                        // offset is saved as it stands, since set zero on a multi-turn axis or near
+                        // a range edge stores one below 0 or above 4095. Text that does not parse
+                        // gives 2048 and 885.
+                        int homeOff = int.TryParse(r.Cells["HomeOffset"].Value?.ToString(), out int hmo) ? hmo : 2048;
                         int pwmLim = int.TryParse(r.Cells["PWMLimit"].Value?.ToString(), out int pwm) ? Math.Max(0, Math.Min(885, pwm)) : 885;
                         // With the limit off, 0 is written whatever the cell holds. With it on,
                         // the value is clamped to 0 to 1750.
@@ -967,6 +976,7 @@ namespace ROBOTARM6DOF
             // The dialog is modal over the main editor. An Apply there afterwards reads these
             // saved values back from the file.
             dxlForm.ShowDialog(parent);
+            dxlForm.Dispose();
         }
     }
 }

@@ -522,8 +522,10 @@ namespace ROBOTARM6DOF
             customEditorForm.Controls.Add(btnPnl);
 
             // ShowDialog blocks until the editor closes. The handlers above capture these local
-            // controls and the path for as long as the dialog is open.
+            // controls and the path for as long as the dialog is open, and the closed dialog is
+            // disposed.
             customEditorForm.ShowDialog(this);
+            customEditorForm.Dispose();
         }
 
         /// <summary>

@@ -37,9 +37,10 @@ namespace ROBOTARM6DOF
         private Button Resume;
         private PictureBox pictureBox1;
         /// <summary>
-        /// The host the HTTP upload connects to; the command clients use their own fixed address.
+        /// The host the HTTP upload connects to, the same [FluidNC] Host of ParameterRobot.dat the
+        /// command clients use (192.168.0.1 when the key is missing).
         /// </summary>
-        private readonly string _fluidIp = "192.168.0.1";
+        private readonly string _fluidIp = IniHelper.GetFromIni("FluidNC", "Host", Path.Combine(Application.StartupPath, "ParameterRobot.dat"), "192.168.0.1");
 
         /// <summary>
         /// A backdrop image for the run controls, shown and hidden together with Pause, Resume and
@@ -82,9 +83,8 @@ namespace ROBOTARM6DOF
         /// <summary>
         /// Runs after InitializeComponent, so its colors and fonts replace the designer's; the list
         /// view, for example, ends up in Consolas. Only the form's direct children are visited.
-        /// Buttons get an accent color chosen by caption: STOP, DELETE and RUN SELECT are matched
-        /// case-insensitively through ToUpper, and any other caption keeps the default blue-gray
-        /// style.
+        /// The image buttons have no caption, so STOP_RUN, btnDelete and btnRunSelected get their
+        /// accent colors by name, and any other button keeps the default blue-gray style.
         /// </summary>
         private void ApplyModernDarkTheme()
         {
@@ -113,19 +113,19 @@ namespace ROBOTARM6DOF
                     btn.FlatAppearance.MouseOverBackColor = Color.FromArgb(58, 152, 185);
                     btn.FlatAppearance.MouseDownBackColor = Color.FromArgb(30, 100, 130);
 
-                    if (btn.Text.ToUpper() == "STOP")
+                    if (btn == STOP_RUN)
                     {
                         btn.FlatAppearance.BorderColor = Color.FromArgb(231, 76, 60);
                         btn.ForeColor = Color.FromArgb(231, 76, 60);
                         btn.FlatAppearance.MouseOverBackColor = Color.FromArgb(231, 76, 60);
                     }
-                    else if (btn.Text.ToUpper() == "DELETE")
+                    else if (btn == btnDelete)
                     {
                         btn.FlatAppearance.BorderColor = Color.FromArgb(230, 126, 34);
                         btn.ForeColor = Color.FromArgb(230, 126, 34);
                         btn.FlatAppearance.MouseOverBackColor = Color.FromArgb(230, 126, 34);
                     }
-                    else if (btn.Text.ToUpper() == "RUN SELECT")
+                    else if (btn == btnRunSelected)
                     {
                         btn.FlatAppearance.BorderColor = Color.FromArgb(46, 204, 113);
                         btn.ForeColor = Color.FromArgb(46, 204, 113);
@@ -287,11 +287,11 @@ namespace ROBOTARM6DOF
             }
             finally
             {
-                // Runs on every path, so the Refresh button, the PauseStreaming flag and the
-                // reentry guard are always restored.
+                // Runs on every path, so the Refresh button and the reentry guard are always
+                // restored. The PauseStreaming flag stays raised while an upload still needs it.
                 btnRefresh.Enabled = true;
                 btnRefresh.Text = "Refresh";
-                SetPauseStreamingSafe(false);
+                if (btnUpload.Enabled) SetPauseStreamingSafe(false);
                 _isLoadingFiles = false;
             }
         }
@@ -303,7 +303,7 @@ namespace ROBOTARM6DOF
         /// </summary>
         private async void btnUpload_Click(object sender, EventArgs e)
         {
-            OpenFileDialog openFileDialog = new OpenFileDialog();
+            using OpenFileDialog openFileDialog = new OpenFileDialog();
             openFileDialog.Filter = "G-Code Files (*.nc;*.gcode;*.txt)|*.nc;*.gcode;*.txt|All files (*.*)|*.*";
 
             if (openFileDialog.ShowDialog() == DialogResult.OK)
@@ -374,11 +374,11 @@ namespace ROBOTARM6DOF
                 finally
                 {
                     // Runs on every path, so a failed upload also restores the button and the flag
-                    // and then relists. The refresh is async void and starts without being
-                    // awaited.
+                    // (unless a listing still needs it) and then relists. The refresh is async
+                    // void and starts without being awaited.
                     btnUpload.Enabled = true;
                     btnUpload.Text = "Upload";
-                    SetPauseStreamingSafe(false);
+                    if (!_isLoadingFiles) SetPauseStreamingSafe(false);
                     btnRefresh_Click(null, null);
                 }
             }
@@ -477,8 +477,7 @@ namespace ROBOTARM6DOF
         }
 
         /// <summary>
-        /// Lowers the shared client's PauseStreaming flag, then only drops the reference to the
-        /// local client.
+        /// Lowers the shared client's PauseStreaming flag, then closes and drops the local client.
         /// </summary>
         private void SDFileManager_FormClosed(object sender, FormClosedEventArgs e)
         {
@@ -490,6 +489,7 @@ namespace ROBOTARM6DOF
             {
                 if (_localFluidClient != null)
                 {
+                    _localFluidClient.Dispose();
                     _localFluidClient = null;
                 }
             }
@@ -673,6 +673,7 @@ namespace ROBOTARM6DOF
             this.StartPosition = FormStartPosition.CenterScreen;
             this.Text = "SD FILE";
             this.TopMost = true;
+            this.Load += new EventHandler(this.SDFileManager_Load);
             this.FormClosed += new FormClosedEventHandler(this.SDFileManager_FormClosed);
             ((ISupportInitialize)this.pictureBox1).EndInit();
             ((ISupportInitialize)this.groupRUN).EndInit();

@@ -101,12 +101,15 @@ namespace ROBOTARM6DOF.Tests
         public void DynamixelSetZeroRedefinesPositions()
         {
             IMCController ctrl = ConnectDynamixel();
-            double[] pose = { 5, 10, -15, 20, -25, 30 };
+            // J1 at 200° puts its zero below pulse 0.
+            double[] pose = { 200, 10, -15, 20, -25, 30 };
             Assert.True(ctrl.SetZeroAllAxes(pose));
             Assert.True(ctrl.ReadPositionsDeg(out double[] deg, out _));
             AssertAngles(pose, deg, 0.1);
-            // Still the same pose once the positions are read back from the servos.
+            // Still the same pose once the positions are read back from the servos, and once the
+            // saved zeros are loaded again.
             Thread.Sleep(600);
+            ctrl.LoadSavedPulseConfig();
             Assert.True(ctrl.ReadPositionsDeg(out deg, out _));
             AssertAngles(pose, deg, 0.1);
         }

@@ -4,6 +4,7 @@ using System.Data;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Windows.Forms;
@@ -86,6 +87,18 @@ namespace ROBOTARM6DOF.Tests
             {
                 var ask = Server(client);
                 Assert.Equal(new[] { "OK", "PONG" }, ask("PING"));
+                // A line that arrives in two reads is one command.
+                client.GetStream().Write(new byte[] { (byte)'P', (byte)'I' }, 0, 2);
+                MainForm.Pump(() => false, 300);
+                Assert.Equal(new[] { "OK", "PONG" }, ask("NG"));
+                // A host not listed in [MobileServer] AllowedClients is closed unanswered.
+                using (var other = new TcpClient(new IPEndPoint(IPAddress.Parse("127.0.0.2"), 0)))
+                {
+                    other.Connect("127.0.0.1", 8080);
+                    var closed = new StreamReader(other.GetStream()).ReadLineAsync();
+                    Assert.True(MainForm.Pump(() => closed.IsCompleted, 3000));
+                    Assert.Null(closed.Result);
+                }
                 double[] p = Pose(ask("GET_POS"));
                 Assert.Equal(new[] { 1240.0, 0, 1150 }, p.Take(3));
                 Assert.All(p.Skip(6), j => Assert.Equal(0, j));
@@ -290,23 +303,104 @@ namespace ROBOTARM6DOF.Tests
         }
 
         [Fact]
+        public void RobotConfigurationEditorOpensOnTheSavedModel()
+        {
+            using (var m = new MainForm())
+            {
+                string dat = MainForm.AppFile("ParameterRobot.dat");
+                IniHelper.WriteToIni("Robot", "PositionLineaire", "1", dat);
+                IniHelper.WriteToIni("Element2", "PPR", "20000", dat);
+                string[][] cells = null;
+                int linPos = -1;
+                m.OnModal = f =>
+                {
+                    if (f.Text != RobotLanguage.GetString("ROBOT_CONFIGURATION")) return;
+                    DataGridView grid = All(f).OfType<DataGridView>().Single();
+                    cells = new[] { 2, 3 }.Select(i => new[] { "Origine_X", "Origine_Z", "Maxi_axe", "PPR", "GearRatio" }.Select(c => grid.Rows[i].Cells[c].Value.ToString()).ToArray()).ToArray();
+                    linPos = All(f).OfType<ComboBox>().ElementAt(1).SelectedIndex;
+                };
+                m.Call("OpenRobotConfigEditor");
+                // The file's geometry and limits; the default motor data where the file has none.
+                Assert.Equal(new[] { "150", "250", "150", "20000", "5.625" }, cells[0]);
+                Assert.Equal(new[] { "0", "570", "90", "151740", "5.625" }, cells[1]);
+                Assert.Equal(1, linPos);
+            }
+        }
+
+        [Fact]
+        public void SdFileManagerListsTheCardsFilesWhenItOpens()
+        {
+            var card = new TcpListener(IPAddress.Loopback, 23);
+            card.Start();
+            try
+            {
+                using (var m = new MainForm())
+                {
+                    IniHelper.WriteToIni("FluidNC", "Host", "127.0.0.1", MainForm.AppFile("ParameterRobot.dat"));
+                    System.Threading.Tasks.Task.Run(() =>
+                    {
+                        using (TcpClient c = card.AcceptTcpClient())
+                        {
+                            var s = new StreamWriter(c.GetStream()) { AutoFlush = true };
+                            c.GetStream().Read(new byte[64], 0, 64);
+                            // A file name holding "ok", then the rest of the listing in a second write.
+                            s.Write("[FILE:/okay.nc|SIZE:2048]\n");
+                            System.Threading.Thread.Sleep(50);
+                            s.Write("[FILE:/job2.nc|SIZE:100]\nok\n");
+                            System.Threading.Thread.Sleep(500);
+                        }
+                    });
+                    using (var sd = new SDFileManager(null))
+                    {
+                        sd.Show();
+                        ListView list = F<ListView>(sd, "lvSdFiles");
+                        Assert.True(MainForm.Pump(() => F<Button>(sd, "btnRefresh").Text == "Refresh", 5000), "no listing");
+                        Assert.Equal(new[] { "okay.nc", "job2.nc" }, list.Items.Cast<ListViewItem>().Select(i => i.Text));
+                    }
+                }
+            }
+            finally
+            {
+                card.Stop();
+            }
+        }
+
+        [Fact]
+        public void MessageBoxShowsTheButtonsOfEachSetAndEscapeAnswersTheLast()
+        {
+            using (var m = new MainForm())
+            {
+                var shown = new List<string>();
+                m.OnModal = f =>
+                {
+                    shown.Add(string.Join(" ", All(f).OfType<Button>().Select(b => b.Text)));
+                    ((Button)f.CancelButton).PerformClick();
+                };
+                Assert.Equal(DialogResult.No, CustomMessageBox.Show(m.Form, "Go on?", "Question", MessageBoxButtons.YesNo, MessageBoxIcon.Question));
+                Assert.Equal(DialogResult.Cancel, CustomMessageBox.Show(m.Form, "Go on?", "Question", MessageBoxButtons.OKCancel, MessageBoxIcon.None));
+                Assert.Equal(new[] { "No Yes", "Cancel OK" }, shown);
+            }
+        }
+
+        [Fact]
         public void TorqueDialogDefaultsAreTheControllersCurrentLimitsWithCheckBoxes()
         {
             using (var m = new MainForm())
             {
-                DataGridView grid = null;
+                Type flagColumn = null;
                 string[] limits = null;
                 m.OnModal = f =>
                 {
                     if (f.Text.StartsWith("Custom Robot Parameter Editor")) ((Button)Find(f, "DYNAMIXEL Torque / PID")).PerformClick();
                     if (f.Text != RobotLanguage.GetString("DYNAMIXEL_TORQUE_KP_KI_KD_CONFIGURATION")) return;
                     ((Button)Find(f, RobotLanguage.GetString("ARDUINO_DEFAULTS_BUTTON"))).PerformClick();
-                    grid = All(f).OfType<DataGridView>().Single();
+                    DataGridView grid = All(f).OfType<DataGridView>().Single();
                     limits = grid.Rows.Cast<DataGridViewRow>().Select(r => r.Cells["CurrentLimit"].Value.ToString()).ToArray();
+                    flagColumn = grid.Columns["HasCurrentLimit"].GetType();
                 };
                 m.Click("oPENToolStripMenuItem");
                 Assert.Equal(new[] { "0", "0", "0", "1750", "1750", "1750" }, limits);
-                Assert.IsType<DataGridViewCheckBoxColumn>(grid.Columns["HasCurrentLimit"]);
+                Assert.Equal(typeof(DataGridViewCheckBoxColumn), flagColumn);
             }
         }
     }
