@@ -355,93 +355,93 @@ namespace ROBOTARM6DOF
             // settings before refilling the grid, so the rows show what is now in the file.
             resetBtn.Click += (sender, e) =>
             {
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID1_XL330_HasCurLimit", iniPath, defHasCur[0] ? "1" : "0");
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID2_XL330_HasCurLimit", iniPath, defHasCur[1] ? "1" : "0");
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID3_XL330_HasCurLimit", iniPath, defHasCur[2] ? "1" : "0");
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID4_XL330_HasCurLimit", iniPath, defHasCur[3] ? "1" : "0");
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID5_XL330_HasCurLimit", iniPath, defHasCur[4] ? "1" : "0");
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID6_XL330_HasCurLimit", iniPath, defHasCur[5] ? "1" : "0");
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID1_XL330_HasCurLimit", defHasCur[0] ? "1" : "0", iniPath);
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID2_XL330_HasCurLimit", defHasCur[1] ? "1" : "0", iniPath);
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID3_XL330_HasCurLimit", defHasCur[2] ? "1" : "0", iniPath);
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID4_XL330_HasCurLimit", defHasCur[3] ? "1" : "0", iniPath);
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID5_XL330_HasCurLimit", defHasCur[4] ? "1" : "0", iniPath);
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID6_XL330_HasCurLimit", defHasCur[5] ? "1" : "0", iniPath);
 
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID1_CurrentLimit", iniPath, defCur[0].ToString(ci));
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID2_CurrentLimit", iniPath, defCur[1].ToString(ci));
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID3_CurrentLimit", iniPath, defCur[2].ToString(ci));
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID4_CurrentLimit", iniPath, defCur[3].ToString(ci));
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID5_CurrentLimit", iniPath, defCur[4].ToString(ci));
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID6_CurrentLimit", iniPath, defCur[5].ToString(ci));
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID1_CurrentLimit", defCur[0].ToString(ci), iniPath);
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID2_CurrentLimit", defCur[1].ToString(ci), iniPath);
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID3_CurrentLimit", defCur[2].ToString(ci), iniPath);
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID4_CurrentLimit", defCur[3].ToString(ci), iniPath);
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID5_CurrentLimit", defCur[4].ToString(ci), iniPath);
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID6_CurrentLimit", defCur[5].ToString(ci), iniPath);
 
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID1_PosP_Gain", iniPath, defP[0].ToString(ci));
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID2_PosP_Gain", iniPath, defP[1].ToString(ci));
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID3_PosP_Gain", iniPath, defP[2].ToString(ci));
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID4_PosP_Gain", iniPath, defP[3].ToString(ci));
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID5_PosP_Gain", iniPath, defP[4].ToString(ci));
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID6_PosP_Gain", iniPath, defP[5].ToString(ci));
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID1_PosP_Gain", defP[0].ToString(ci), iniPath);
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID2_PosP_Gain", defP[1].ToString(ci), iniPath);
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID3_PosP_Gain", defP[2].ToString(ci), iniPath);
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID4_PosP_Gain", defP[3].ToString(ci), iniPath);
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID5_PosP_Gain", defP[4].ToString(ci), iniPath);
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID6_PosP_Gain", defP[5].ToString(ci), iniPath);
 
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID1_PosI_Gain", iniPath, defI[0].ToString(ci));
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID2_PosI_Gain", iniPath, defI[1].ToString(ci));
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID3_PosI_Gain", iniPath, defI[2].ToString(ci));
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID4_PosI_Gain", iniPath, defI[3].ToString(ci));
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID5_PosI_Gain", iniPath, defI[4].ToString(ci));
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID6_PosI_Gain", iniPath, defI[5].ToString(ci));
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID1_PosI_Gain", defI[0].ToString(ci), iniPath);
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID2_PosI_Gain", defI[1].ToString(ci), iniPath);
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID3_PosI_Gain", defI[2].ToString(ci), iniPath);
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID4_PosI_Gain", defI[3].ToString(ci), iniPath);
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID5_PosI_Gain", defI[4].ToString(ci), iniPath);
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID6_PosI_Gain", defI[5].ToString(ci), iniPath);
 
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID1_PosD_Gain", iniPath, defD[0].ToString(ci));
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID2_PosD_Gain", iniPath, defD[1].ToString(ci));
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID3_PosD_Gain", iniPath, defD[2].ToString(ci));
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID4_PosD_Gain", iniPath, defD[3].ToString(ci));
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID5_PosD_Gain", iniPath, defD[4].ToString(ci));
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID6_PosD_Gain", iniPath, defD[5].ToString(ci));
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID1_PosD_Gain", defD[0].ToString(ci), iniPath);
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID2_PosD_Gain", defD[1].ToString(ci), iniPath);
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID3_PosD_Gain", defD[2].ToString(ci), iniPath);
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID4_PosD_Gain", defD[3].ToString(ci), iniPath);
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID5_PosD_Gain", defD[4].ToString(ci), iniPath);
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID6_PosD_Gain", defD[5].ToString(ci), iniPath);
 
                 // These values are literal strings with a dot decimal, matching the
                 // invariant-culture reads.
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID1_PPR", iniPath, "4096.0");
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID2_PPR", iniPath, "4096.0");
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID3_PPR", iniPath, "4096.0");
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID4_PPR", iniPath, "4096.0");
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID5_PPR", iniPath, "4096.0");
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID6_PPR", iniPath, "4096.0");
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID1_PPR", "4096.0", iniPath);
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID2_PPR", "4096.0", iniPath);
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID3_PPR", "4096.0", iniPath);
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID4_PPR", "4096.0", iniPath);
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID5_PPR", "4096.0", iniPath);
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID6_PPR", "4096.0", iniPath);
 
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID1_GearRatio", iniPath, "1.0");
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID2_GearRatio", iniPath, "1.0");
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID3_GearRatio", iniPath, "1.0");
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID4_GearRatio", iniPath, "1.0");
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID5_GearRatio", iniPath, "1.0");
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID6_GearRatio", iniPath, "1.0");
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID1_GearRatio", "1.0", iniPath);
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID2_GearRatio", "1.0", iniPath);
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID3_GearRatio", "1.0", iniPath);
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID4_GearRatio", "1.0", iniPath);
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID5_GearRatio", "1.0", iniPath);
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID6_GearRatio", "1.0", iniPath);
 
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID1_InvertDir", iniPath, "0");
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID2_InvertDir", iniPath, "0");
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID3_InvertDir", iniPath, "0");
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID4_InvertDir", iniPath, "0");
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID5_InvertDir", iniPath, "0");
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID6_InvertDir", iniPath, "0");
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID1_InvertDir", "0", iniPath);
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID2_InvertDir", "0", iniPath);
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID3_InvertDir", "0", iniPath);
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID4_InvertDir", "0", iniPath);
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID5_InvertDir", "0", iniPath);
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID6_InvertDir", "0", iniPath);
 
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID1_HomeOffset", iniPath, "2048");
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID2_HomeOffset", iniPath, "2048");
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID3_HomeOffset", iniPath, "2048");
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID4_HomeOffset", iniPath, "2048");
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID5_HomeOffset", iniPath, "2048");
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID6_HomeOffset", iniPath, "2048");
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID1_HomeOffset", "2048", iniPath);
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID2_HomeOffset", "2048", iniPath);
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID3_HomeOffset", "2048", iniPath);
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID4_HomeOffset", "2048", iniPath);
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID5_HomeOffset", "2048", iniPath);
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID6_HomeOffset", "2048", iniPath);
 
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID1_ProfileAccel", iniPath, "0");
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID2_ProfileAccel", iniPath, "0");
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID3_ProfileAccel", iniPath, "0");
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID4_ProfileAccel", iniPath, "0");
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID5_ProfileAccel", iniPath, "0");
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID6_ProfileAccel", iniPath, "0");
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID1_ProfileAccel", "0", iniPath);
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID2_ProfileAccel", "0", iniPath);
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID3_ProfileAccel", "0", iniPath);
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID4_ProfileAccel", "0", iniPath);
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID5_ProfileAccel", "0", iniPath);
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID6_ProfileAccel", "0", iniPath);
 
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID1_ProfileVel", iniPath, "0");
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID2_ProfileVel", iniPath, "0");
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID3_ProfileVel", iniPath, "0");
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID4_ProfileVel", iniPath, "0");
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID5_ProfileVel", iniPath, "0");
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID6_ProfileVel", iniPath, "0");
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID1_ProfileVel", "0", iniPath);
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID2_ProfileVel", "0", iniPath);
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID3_ProfileVel", "0", iniPath);
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID4_ProfileVel", "0", iniPath);
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID5_ProfileVel", "0", iniPath);
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID6_ProfileVel", "0", iniPath);
 
                 // The PWM key names follow the same XL430/XL330 split by ID as the read and save
                 // paths.
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID1_XL430_PWMLimit", iniPath, "885");
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID2_XL430_PWMLimit", iniPath, "885");
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID3_XL430_PWMLimit", iniPath, "885");
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID4_XL330_PWMLimit", iniPath, "885");
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID5_XL330_PWMLimit", iniPath, "885");
-                IniHelper.WriteToIni("DynamixelMotorConfig", "ID6_XL330_PWMLimit", iniPath, "885");
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID1_XL430_PWMLimit", "885", iniPath);
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID2_XL430_PWMLimit", "885", iniPath);
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID3_XL430_PWMLimit", "885", iniPath);
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID4_XL330_PWMLimit", "885", iniPath);
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID5_XL330_PWMLimit", "885", iniPath);
+                IniHelper.WriteToIni("DynamixelMotorConfig", "ID6_XL330_PWMLimit", "885", iniPath);
 
                 LoadSafetyConfig(iniPath);
                 ReloadImcConfigFromDat();
@@ -492,18 +492,18 @@ namespace ROBOTARM6DOF
                         int accelVal = Convert.ToInt32(row.Cells["ProfileAccel"].Value);
                         int velVal = Convert.ToInt32(row.Cells["ProfileVel"].Value);
 
-                        IniHelper.WriteToIni("DynamixelMotorConfig", "ID" + idx + "_XL330_HasCurLimit", iniPath, hasCur ? "1" : "0");
-                        IniHelper.WriteToIni("DynamixelMotorConfig", "ID" + idx + "_CurrentLimit", iniPath, curVal.ToString(ci));
-                        IniHelper.WriteToIni("DynamixelMotorConfig", "ID" + idx + "_PosP_Gain", iniPath, pVal.ToString(ci));
-                        IniHelper.WriteToIni("DynamixelMotorConfig", "ID" + idx + "_PosI_Gain", iniPath, iVal.ToString(ci));
-                        IniHelper.WriteToIni("DynamixelMotorConfig", "ID" + idx + "_PosD_Gain", iniPath, dVal.ToString(ci));
-                        IniHelper.WriteToIni("DynamixelMotorConfig", "ID" + idx + "_PPR", iniPath, ppr.ToString(ci));
-                        IniHelper.WriteToIni("DynamixelMotorConfig", "ID" + idx + "_GearRatio", iniPath, gear.ToString(ci));
-                        IniHelper.WriteToIni("DynamixelMotorConfig", "ID" + idx + "_InvertDir", iniPath, invDir.ToString(ci));
-                        IniHelper.WriteToIni("DynamixelMotorConfig", "ID" + idx + "_HomeOffset", iniPath, homePulse.ToString(ci));
-                        IniHelper.WriteToIni("DynamixelMotorConfig", "ID" + idx + "_" + prefix + "_PWMLimit", iniPath, pwmVal.ToString(ci));
-                        IniHelper.WriteToIni("DynamixelMotorConfig", "ID" + idx + "_ProfileAccel", iniPath, accelVal.ToString(ci));
-                        IniHelper.WriteToIni("DynamixelMotorConfig", "ID" + idx + "_ProfileVel", iniPath, velVal.ToString(ci));
+                        IniHelper.WriteToIni("DynamixelMotorConfig", "ID" + idx + "_XL330_HasCurLimit", hasCur ? "1" : "0", iniPath);
+                        IniHelper.WriteToIni("DynamixelMotorConfig", "ID" + idx + "_CurrentLimit", curVal.ToString(ci), iniPath);
+                        IniHelper.WriteToIni("DynamixelMotorConfig", "ID" + idx + "_PosP_Gain", pVal.ToString(ci), iniPath);
+                        IniHelper.WriteToIni("DynamixelMotorConfig", "ID" + idx + "_PosI_Gain", iVal.ToString(ci), iniPath);
+                        IniHelper.WriteToIni("DynamixelMotorConfig", "ID" + idx + "_PosD_Gain", dVal.ToString(ci), iniPath);
+                        IniHelper.WriteToIni("DynamixelMotorConfig", "ID" + idx + "_PPR", ppr.ToString(ci), iniPath);
+                        IniHelper.WriteToIni("DynamixelMotorConfig", "ID" + idx + "_GearRatio", gear.ToString(ci), iniPath);
+                        IniHelper.WriteToIni("DynamixelMotorConfig", "ID" + idx + "_InvertDir", invDir.ToString(ci), iniPath);
+                        IniHelper.WriteToIni("DynamixelMotorConfig", "ID" + idx + "_HomeOffset", homePulse.ToString(ci), iniPath);
+                        IniHelper.WriteToIni("DynamixelMotorConfig", "ID" + idx + "_" + prefix + "_PWMLimit", pwmVal.ToString(ci), iniPath);
+                        IniHelper.WriteToIni("DynamixelMotorConfig", "ID" + idx + "_ProfileAccel", accelVal.ToString(ci), iniPath);
+                        IniHelper.WriteToIni("DynamixelMotorConfig", "ID" + idx + "_ProfileVel", velVal.ToString(ci), iniPath);
                     }
 
                     // The file is reloaded after writing, so the running safety limits and IMC

@@ -383,6 +383,20 @@ namespace ROBOTARM6DOF.Tests
         }
 
         [Fact]
+        public void MotorConfigDialogResetWritesThePresetsIntoTheParameterFile()
+        {
+            using (var m = new MainForm())
+            {
+                m.OnModal = f =>
+                {
+                    if (f.Text.StartsWith("DYNAMIXEL Motor Config")) ((Button)Find(f, "RESET ARDUINO PRESET")).PerformClick();
+                };
+                m.Form.OpenDynamixelTorqueConfigDialog(m.Form);
+                Assert.Equal(new[] { "2048", "4096.0", "0" }, new[] { "ID1_HomeOffset", "ID6_PPR", "ID3_ProfileVel" }.Select(k => Dat("DynamixelMotorConfig", k)));
+            }
+        }
+
+        [Fact]
         public void TorqueDialogDefaultsAreTheControllersCurrentLimitsWithCheckBoxes()
         {
             using (var m = new MainForm())
