@@ -20,8 +20,13 @@ namespace ROBOTARM6DOF
 {
     public class FluidNCClient : IDisposable
     {
-        // [FluidNC] Host of ParameterRobot.dat, 192.168.0.1 when the key is missing.
-        private readonly string _ip = IniHelper.GetFromIni("FluidNC", "Host", System.IO.Path.Combine(Application.StartupPath, "ParameterRobot.dat"), "192.168.0.1");
+        /// <summary>
+        /// The controller's address: [FluidNC] Host of ParameterRobot.dat, 192.168.0.1 when the key
+        /// is missing.
+        /// </summary>
+        public static string ConfiguredHost => IniHelper.GetFromIni("FluidNC", "Host", System.IO.Path.Combine(Application.StartupPath, "ParameterRobot.dat"), "192.168.0.1");
+
+        private readonly string _ip = ConfiguredHost;
         private readonly int _port = 23;
         /// <summary>
         /// ConnectAsync reuses this pair only when both are set and the client reports Connected.

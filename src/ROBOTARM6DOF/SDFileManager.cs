@@ -37,10 +37,9 @@ namespace ROBOTARM6DOF
         private Button Resume;
         private PictureBox pictureBox1;
         /// <summary>
-        /// The host the HTTP upload connects to, the same [FluidNC] Host of ParameterRobot.dat the
-        /// command clients use (192.168.0.1 when the key is missing).
+        /// The host the HTTP upload connects to, the same one the command clients use.
         /// </summary>
-        private readonly string _fluidIp = IniHelper.GetFromIni("FluidNC", "Host", Path.Combine(Application.StartupPath, "ParameterRobot.dat"), "192.168.0.1");
+        private readonly string _fluidIp = FluidNCClient.ConfiguredHost;
 
         /// <summary>
         /// A backdrop image for the run controls, shown and hidden together with Pause, Resume and
