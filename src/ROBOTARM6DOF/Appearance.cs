@@ -8,7 +8,7 @@ namespace ROBOTARM6DOF
     /// The light look of the robot configuration editor and the DYNAMIXEL torque dialog. Colours a
     /// caller already set on a flat button are kept.
     /// </summary>
-    public static class src
+    public static class Appearance
     {
         public static void ApplyAppearance(Control control)
         {
@@ -38,7 +38,7 @@ namespace ROBOTARM6DOF
     {
         private static void ApplyAppearance(Control control)
         {
-            src.ApplyAppearance(control);
+            Appearance.ApplyAppearance(control);
         }
 
         /// <summary>

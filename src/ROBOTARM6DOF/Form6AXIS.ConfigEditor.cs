@@ -153,7 +153,7 @@ namespace ROBOTARM6DOF
             cboRobotType.Items.Add(RobotLanguage.GetString("SIX_AXIS_ROBOT_ARM"));
             // Only a stored type of 2 selects the six-axis entry. Every other value shows SCARA.
             cboRobotType.SelectedIndex = (robotType == 2) ? 1 : 0;
-            src.ApplyAppearance(cboRobotType);
+            Appearance.ApplyAppearance(cboRobotType);
             editorForm.Controls.Add(cboRobotType);
 
             Label lblLinPos = new Label();
@@ -171,7 +171,7 @@ namespace ROBOTARM6DOF
             cboLinPos.Items.Add(RobotLanguage.GetString("STACKED_COLUMN_AXIS_OPTION"));
             // Index 1 is PosLin 1 and index 0 PosLin 3, as Apply writes them.
             cboLinPos.SelectedIndex = (linPos == 1) ? 1 : 0;
-            src.ApplyAppearance(cboLinPos);
+            Appearance.ApplyAppearance(cboLinPos);
             editorForm.Controls.Add(cboLinPos);
 
             // ═══════════════════════ ROBOT IDENTITY ═══════════════════════
@@ -203,7 +203,7 @@ namespace ROBOTARM6DOF
             chkAutoSingularity.Location = new Point(15, 403);
             chkAutoSingularity.Size = new Size(325, 22);
             chkAutoSingularity.Checked = IniHelper.GetDoubleFromIni("SafetyZone", "AutoAvoidSingularity", iniPath, 1d) == 1d;
-            src.ApplyAppearance(chkAutoSingularity);
+            Appearance.ApplyAppearance(chkAutoSingularity);
             editorForm.Controls.Add(chkAutoSingularity);
 
             CheckBox chkSCurve = new CheckBox();
@@ -211,7 +211,7 @@ namespace ROBOTARM6DOF
             chkSCurve.Location = new Point(15, 428);
             chkSCurve.Size = new Size(325, 22);
             chkSCurve.Checked = IniHelper.GetDoubleFromIni("SafetyZone", "SCurve", iniPath, 1d) == 1d;
-            src.ApplyAppearance(chkSCurve);
+            Appearance.ApplyAppearance(chkSCurve);
             editorForm.Controls.Add(chkSCurve);
 
             Button btnDynamixelTorque = new Button();
@@ -226,7 +226,7 @@ namespace ROBOTARM6DOF
             btnDynamixelTorque.Click += delegate(object s, EventArgs ev) {
                 OpenDynamixelTorqueConfigDialog(editorForm);
             };
-            src.ApplyAppearance(btnDynamixelTorque);
+            Appearance.ApplyAppearance(btnDynamixelTorque);
             editorForm.Controls.Add(btnDynamixelTorque);
 
             Label lblMotorTable = new Label();
@@ -457,18 +457,18 @@ namespace ROBOTARM6DOF
             editorForm.Controls.Add(lblBoardIdShow);
 
             Button btnApply = new Button();
-            src.ApplyAppearance(btnApply);
+            Appearance.ApplyAppearance(btnApply);
             btnApply.Location = new Point(420, 472);
             btnApply.Width = 120;
 
             Button btnCancel = new Button();
-            src.ApplyAppearance(btnCancel);
+            Appearance.ApplyAppearance(btnCancel);
             btnCancel.Location = new Point(690, 472);
             btnCancel.Width = 120;
             btnCancel.Click += delegate(object s, EventArgs ev) { editorForm.Close(); };
 
             Button btnAbout = new Button();
-            src.ApplyAppearance(btnAbout);
+            Appearance.ApplyAppearance(btnAbout);
             btnAbout.Location = new Point(15, 472);
             btnAbout.Width = 160;
             btnAbout.Click += delegate(object s, EventArgs ev)
@@ -490,7 +490,7 @@ namespace ROBOTARM6DOF
             // The explicit call shows the seeded geometry straight away, before any cell edit or
             // combo change fires an event.
             updatePreview();
-            src.ApplyAppearance(editorForm);
+            Appearance.ApplyAppearance(editorForm);
 
             btnApply.Click += delegate(object s, EventArgs ev)
             {
@@ -972,7 +972,7 @@ namespace ROBOTARM6DOF
             ApplyAppearance(btnCancel);
             dxlForm.Controls.Add(btnCancel);
 
-            src.ApplyAppearance(dxlForm);
+            Appearance.ApplyAppearance(dxlForm);
             // The dialog is modal over the main editor. An Apply there afterwards reads these
             // saved values back from the file.
             dxlForm.ShowDialog(parent);
