@@ -190,7 +190,7 @@ namespace ROBOTARM6DOF
                     CncPoint3D startPt = new CncPoint3D(curToolX, curToolY, curToolZ);
                     CncPoint3D endPt = new CncPoint3D(targetX, targetY, targetZ);
 
-                    List<CncPoint3D> waypoints = GenerateCncSegmentPoints(currentGMode, currentArcPlane, startPt, endPt, hasI, valI, hasJ, valJ, hasK, valK, hasR, valR, 2.0, 1.0);
+                    List<CncPoint3D> waypoints = GenerateCncSegmentPoints(currentGMode, currentArcPlane, startPt, endPt, hasI, valI, hasJ, valJ, hasK, valK, hasR, valR, CncLinearStepMm, CncArcStepMm);
 
                     // No points means no move; the tool position is left unchanged.
                     if (waypoints.Count == 0)
