@@ -437,7 +437,7 @@ namespace ROBOTARM6DOF
         {
             // Dragging the left button rotates 0.5 degrees per pixel. Horizontal motion turns
             // about Z and vertical motion tilts about X.
-            if (isLeftMouseDown) { rotZ += (float)(e.X - lastMousePos.X) * 0.5f; rotX += (float)(e.Y - lastMousePos.Y) * 0.5f; }
+            if (isLeftMouseDown) { rotZ += (e.X - lastMousePos.X) * 0.5f; rotX += (e.Y - lastMousePos.Y) * 0.5f; }
             if (isRightMouseDown)
             {
                 // ตรวจจับว่าผู้ใช้ "กำลังลาก" หรือไม่ (เผื่อหยิบมือสั่น ให้ยึดระยะ > 4 พิกเซล)
@@ -466,7 +466,7 @@ namespace ROBOTARM6DOF
         {
             // One wheel notch (Delta 120) changes zoom by 0.1. The floor of 0.01 keeps the scale
             // from reaching zero or going negative and mirroring the model.
-            zoom += (float)e.Delta / 120.0f * 0.1f;
+            zoom += e.Delta / 120.0f * 0.1f;
             if (zoom < 0.01f) zoom = 0.01f;
             this.glControl1.Invalidate();
         }
@@ -489,7 +489,7 @@ namespace ROBOTARM6DOF
             glControl1.MakeCurrent();
             GL.Viewport(0, 0, glControl1.ClientSize.Width, glControl1.ClientSize.Height);
             GL.MatrixMode(MatrixMode.Projection); GL.LoadIdentity();
-            float aspect_ratio = (float)glControl1.ClientSize.Width / (float)glControl1.ClientSize.Height;
+            float aspect_ratio = (float)glControl1.ClientSize.Width / glControl1.ClientSize.Height;
             // The near plane is at 1 and the far plane at 50000, which keeps the default panZ of
             // -3000 well inside the frustum.
             Matrix4 perspective = Matrix4.CreatePerspectiveFieldOfView(MathHelper.PiOver4, aspect_ratio, 1f, 50000f);
