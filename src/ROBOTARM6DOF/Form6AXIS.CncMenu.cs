@@ -421,7 +421,7 @@ namespace ROBOTARM6DOF
 
                         for (int step = 1; step <= numSteps; step++)
                         {
-                            double fraction = (double)step / (double)numSteps;
+                            double fraction = (double)step / numSteps;
                             if (step == numSteps)
                             {
                                 // The last point is always the exact endpoint, so rounding in the
@@ -475,7 +475,7 @@ namespace ROBOTARM6DOF
                 }
                 else
                 {
-                    double fraction = (double)s / (double)nSteps;
+                    double fraction = (double)s / nSteps;
                     segment.Add(new CncPoint3D(
                         startPt.X + (dx * fraction),
                         startPt.Y + (dy * fraction),
