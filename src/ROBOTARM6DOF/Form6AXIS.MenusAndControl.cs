@@ -77,7 +77,7 @@ namespace ROBOTARM6DOF
                     sw.WriteLine("%");
                     sw.WriteLine("O1000 (CONVERTED FROM CNC 3-AXIS: " + inputFileName + ")");
                     sw.WriteLine("(OFFSET X:" + offsetX.ToString("F2", ci) + " Y:" + offsetY.ToString("F2", ci) + " Z:" + offsetZ.ToString("F2", ci) + " A:" + fixedA.ToString("F2", ci) + " B:" + fixedB.ToString("F2", ci) + " C:" + fixedC.ToString("F2", ci) + ")");
-                    sw.WriteLine("(LINEAR STEP:" + 2.0.ToString("F2", ci) + "mm | ARC G2/G3 STEP:" + 1.0.ToString("F2", ci) + "mm)");
+                    sw.WriteLine("(LINEAR STEP:" + CncLinearStepMm.ToString("F2", ci) + "mm | ARC G2/G3 STEP:" + CncArcStepMm.ToString("F2", ci) + "mm)");
                     sw.WriteLine("G90 G21 G94"); // ตั้งค่าอ้างอิงหุ่นยนต์เป็น Absolute, หน่วยมิลลิเมตร
 
                     for (int idx = 0; idx < totalLines; idx++)
@@ -252,7 +252,7 @@ namespace ROBOTARM6DOF
                         List<CncPoint3D> waypoints = GenerateCncSegmentPoints(
                             currentGMode, currentArcPlane, startPt, endPt,
                             hasI, valI, hasJ, valJ, hasK, valK, hasR, valR,
-                            2.0, 1.0);
+                            CncLinearStepMm, CncArcStepMm);
 
                         // ประมวลผลและพิมพ์ลงไฟล์หุ่นยนต์ทีละจุดพิกัดอย่างต่อเนื่อง (Sequential)
                         foreach (CncPoint3D wp in waypoints)
