@@ -58,10 +58,10 @@ namespace ROBOTARM6DOF
                 int totalLines = lines.Length;
 
                 // ดึงตำแหน่งหัวเครื่องมือ CNC เริ่มต้น
-                double curToolX, curToolY, curToolZ, c, e, f;
-                // The orientation outputs c, e and f are not used. Every waypoint uses fixedA/B/C
-                // instead.
-                GetCurrentToolPose(out curToolX, out curToolY, out curToolZ, out c, out e, out f);
+                double curToolX, curToolY, curToolZ, curToolC, curToolB, curToolA;
+                // The orientation outputs curToolC, curToolB and curToolA are not used. Every
+                // waypoint uses fixedA/B/C instead.
+                GetCurrentToolPose(out curToolX, out curToolY, out curToolZ, out curToolC, out curToolB, out curToolA);
 
                 int currentGMode = 0; // โหมดเริ่มต้นคือ G0
                 int currentArcPlane = 17; // ระนาบอ้างอิงเริ่มต้นคือ G17 (XY Plane)
