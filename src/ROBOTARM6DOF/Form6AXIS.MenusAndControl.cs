@@ -612,7 +612,7 @@ namespace ROBOTARM6DOF
                 System.Globalization.CultureInfo ci = System.Globalization.CultureInfo.InvariantCulture;
                 int axisCount = (Machine != null && Machine.NB_axe > 0) ? Math.Min(6, Machine.NB_axe) : 6;
                 string[] posToDisplay = new string[6];
-                bool means_outer_motion = false;
+                bool positionChanged = false;
 
                 for (int i = 0; i < 6; i++)
                 {
@@ -626,12 +626,12 @@ namespace ROBOTARM6DOF
                     // shown but never trigger motion.
                     if (i < axisCount && Math.Abs(disp - _lastImcPos[i]) > 0.005)
                     {
-                        means_outer_motion = true;
+                        positionChanged = true;
                         _lastImcPos[i] = disp;
                     }
                 }
 
-                bool rawRun = (statusRunning || means_outer_motion);
+                bool rawRun = (statusRunning || positionChanged);
                 _motionState = rawRun ? "Run (" + ActiveModeLabel + ")" : "Idle (" + ActiveModeLabel + ")";
                 string spindleData = _imcCtrl.CurrentSpindleRPM.ToString("0", ci);
 
