@@ -222,10 +222,10 @@ namespace ROBOTARM6DOF
                 if (targetVal < joint.MiniAxe || targetVal > joint.MaxiAxe)
                 {
                     // Step jog shows an alert at the limit; continuous jog stops without one.
-                    bool silentLimit = !IsContinuousJogSelected();
+                    bool showLimitAlert = !IsContinuousJogSelected();
                     // The jog stops before any alert, in both modes.
                     StopJog();
-                    if (silentLimit)
+                    if (showLimitAlert)
                     {
                         // Type_axe 2 is shown in mm, any other type in degrees.
                         string unit = (joint.Type_axe == 2) ? "mm" : "deg";
