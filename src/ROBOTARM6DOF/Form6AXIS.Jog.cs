@@ -724,13 +724,13 @@ namespace ROBOTARM6DOF
                 var cAz = this.Controls.Find("AxeAbsolu_Z", true);
                 if (cAz.Length > 0) cAz[0].Text = tz.ToString("F2", ci);
 
-                bool jogModeActive = false;
-                if (Joint_Mode != null && Joint_Mode.Checked) jogModeActive = true;
+                bool refreshTpos = false;
+                if (Joint_Mode != null && Joint_Mode.Checked) refreshTpos = true;
                 // In tool mode without force, TPos keeps the typed target so FK rounding does not
                 // overwrite it.
-                if (forceUpdate) jogModeActive = true;
+                if (forceUpdate) refreshTpos = true;
 
-                if (jogModeActive)
+                if (refreshTpos)
                 {
                     double[] uiArray = BuildUIArrayFromToolXYZABC(tx, ty, tz, ta, tb, tc);
 
