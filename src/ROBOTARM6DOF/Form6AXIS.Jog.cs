@@ -510,8 +510,8 @@ namespace ROBOTARM6DOF
             // values fall back to _targetJoints when the UI gives none.
             for (int n = 0; n < 6; n++)
             {
-                var ctors = this.Controls.Find("TPos" + (n + 1).ToString(), true);
-                if (ctors.Length > 0 && ctors[0] is TextBox tp && double.TryParse(tp.Text, NumberStyles.Any, ci, out double v))
+                var ctrls = this.Controls.Find("TPos" + (n + 1).ToString(), true);
+                if (ctrls.Length > 0 && ctrls[0] is TextBox tp && double.TryParse(tp.Text, NumberStyles.Any, ci, out double v))
                 {
                     jogTargetPos[n] = v;
                     _tposBackup[n] = v;
@@ -788,8 +788,8 @@ namespace ROBOTARM6DOF
                 Tpos[i] = uiArray[i];
                 jogTargetPos[i] = uiArray[i];
 
-                var ctors = this.Controls.Find("TPos" + (i + 1).ToString(), true);
-                if (ctors.Length > 0 && ctors[0] is TextBox t)
+                var ctrls = this.Controls.Find("TPos" + (i + 1).ToString(), true);
+                if (ctrls.Length > 0 && ctrls[0] is TextBox t)
                 {
                     t.Text = uiArray[i].ToString("F2", ci);
                 }
@@ -809,9 +809,9 @@ namespace ROBOTARM6DOF
 
             for (int i = 0; i < 6; i++)
             {
-                var ctors = this.Controls.Find("TPos" + (i + 1).ToString(), true);
+                var ctrls = this.Controls.Find("TPos" + (i + 1).ToString(), true);
                 // A box that fails to parse keeps its previous Tpos value.
-                if (ctors.Length > 0 && ctors[0] is TextBox t && double.TryParse(t.Text, NumberStyles.Any, ci, out double val))
+                if (ctrls.Length > 0 && ctrls[0] is TextBox t && double.TryParse(t.Text, NumberStyles.Any, ci, out double val))
                 {
                     Tpos[i] = val;
                     jogTargetPos[i] = val;
