@@ -685,7 +685,7 @@ namespace ROBOTARM6DOF
             return false;
         }
 
-        // FROM G-CODE MODIFICATION: ยืม IK เพื่อเซฟลงแคม ไม่ควบคุมจริง
+        // ยืม IK เพื่อเซฟลงแคม ไม่ควบคุมจริง
         public double[] ConvertTPosToAPos_ForCAM(double targetX, double targetY, double targetZ, double targetA, double targetB, double targetC)
         {
             // No safety zone or limit check and no UI change. On failure it returns six zeros, the
