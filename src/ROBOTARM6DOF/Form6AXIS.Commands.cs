@@ -122,14 +122,14 @@ namespace ROBOTARM6DOF
 
             bool isCont = (checkCont != null && checkCont.Checked);
 
-            for (int ci = 1; ci <= Machine.NB_axe; ci++)
+            for (int n = 1; n <= Machine.NB_axe; n++)
             {
-                if (Machine.Element.Length > ci && Machine.Element[ci] != null)
+                if (Machine.Element.Length > n && Machine.Element[n] != null)
                 {
-                    _targetJoints[ci - 1] = 0;
-                    Apos[ci - 1] = 0;
-                    Machine.Element[ci].Valeur_axe = 0;
-                    SetJointUIText(ci, 0.0);
+                    _targetJoints[n - 1] = 0;
+                    Apos[n - 1] = 0;
+                    Machine.Element[n].Valeur_axe = 0;
+                    SetJointUIText(n, 0.0);
                 }
             }
             
