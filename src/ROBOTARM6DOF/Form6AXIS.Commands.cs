@@ -677,9 +677,7 @@ namespace ROBOTARM6DOF
                         SetTargetToolPosition(x, y, z, r, pt, w);
 
                         // บันทึกตำแหน่งลงหน้า FormRecord ที่เปิดอยู่
-                        string trigger = p[1].Trim();
-                        
-                        string commandType = trigger;
+                        string commandType = p[1].Trim();
                         
                         CSVEditor.FormRecord openRecord = null;
                         foreach (Form frmRec in Application.OpenForms)
