@@ -297,8 +297,7 @@ namespace ROBOTARM6DOF
                         client.Close();
                         continue;
                     }
-                    var mobileClient = client;
-                    System.Threading.Tasks.Task.Run(() => HandleMobileData(mobileClient));
+                    System.Threading.Tasks.Task.Run(() => HandleMobileData(client));
                 }
                 catch { }
             }
