@@ -322,10 +322,10 @@ namespace ROBOTARM6DOF
                     // The new Z is stored before IK runs, so it stays stored even when IK fails
                     // and no move happens.
                     _roboDkLastCartesianZ = targetZ_abs;
-                    double deltaZ_rel = fkZ_fresh + deltaZ;
+                    double ikTargetZ = fkZ_fresh + deltaZ;
 
                     double[] ikAngles;
-                    if (CalculateRobotIK(fkX, fkY, deltaZ_rel, fkRX, fkRY, fkRZ, currentJoints, out ikAngles, false))
+                    if (CalculateRobotIK(fkX, fkY, ikTargetZ, fkRX, fkRY, fkRZ, currentJoints, out ikAngles, false))
                     {
                         // A NaN in joint 2 counts as an IK failure. The method then returns false
                         // and the joints stay where they are.
