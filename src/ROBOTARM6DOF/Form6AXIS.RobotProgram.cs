@@ -392,8 +392,7 @@ namespace ROBOTARM6DOF
                 }
             }
 
-            bool wristValue = (!IsScaraRobot && kinematics != null && kinematics.LastWristLockApplied);
-            UpdateSingularityVisualIndicator(joints, wristValue);
+            UpdateSingularityVisualIndicator(joints, !IsScaraRobot && kinematics != null && kinematics.LastWristLockApplied);
             UpdateAbsolutePositionUI(true);
         }
 
