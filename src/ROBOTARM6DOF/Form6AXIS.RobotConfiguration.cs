@@ -245,8 +245,7 @@ namespace ROBOTARM6DOF
             dgvDxl.Columns.Add("MotorID", "ID");
             // Save looks up cells by column Name ("HasCurrentLimit", "PosPGain", and so on).
             // Renaming a column breaks those lookups.
-            DataGridViewCheckBoxColumn culCol = new DataGridViewCheckBoxColumn { Name = "HasCurrentLimit", HeaderText = "XL330\n(CurLim)" };
-            dgvDxl.Columns.Add(culCol);
+            dgvDxl.Columns.Add(new DataGridViewCheckBoxColumn { Name = "HasCurrentLimit", HeaderText = "XL330\n(CurLim)" });
             dgvDxl.Columns.Add("PPR", "PPR\n(4096)");
             dgvDxl.Columns.Add("GearRatio", "Gear\nRatio");
             dgvDxl.Columns.Add("InvertDir", "InvertDir\n(0=Norm,1=Inv)");
