@@ -435,12 +435,11 @@ namespace ROBOTARM6DOF
 
             editorForm.Controls.Add(dgv);
 
-            string iniPathImcRead = AppDataFile("ParameterRobot.dat");
             // These are read only to build the labels below. Apply reads the same keys again when
             // it is clicked.
-            string imcNetCardIndex = IniHelper.GetFromIni("IMC3xx2E", "NetCardIndex", iniPathImcRead, "0");
-            string imcNetCardName = IniHelper.GetFromIni("IMC3xx2E", "NetCardName", iniPathImcRead, "");
-            string imcBoardId = IniHelper.GetFromIni("IMC3xx2E", "BoardId", iniPathImcRead, "0");
+            string imcNetCardIndex = IniHelper.GetFromIni("IMC3xx2E", "NetCardIndex", iniPath, "0");
+            string imcNetCardName = IniHelper.GetFromIni("IMC3xx2E", "NetCardName", iniPath, "");
+            string imcBoardId = IniHelper.GetFromIni("IMC3xx2E", "BoardId", iniPath, "0");
 
             Label lblNetCardIndex = new Label();
             lblNetCardIndex.Text = "Open card list to select (NetCardIndex = " + imcNetCardIndex + ")";
