@@ -54,10 +54,6 @@ namespace ROBOTARM6DOF
         private const ushort ADDR_GOAL_CURRENT = 102;
         private const ushort ADDR_PROFILE_ACCEL = 108;
         private const ushort ADDR_PROFILE_VELOCITY = 112;
-        /// <summary>
-        /// The sync read and sync write code hardcodes 0x84 and 0x74 instead of these constants, so
-        /// any change must be made in both places.
-        /// </summary>
         private const ushort ADDR_GOAL_POSITION = 116;
         private const ushort ADDR_MOVING = 122;
         private const ushort ADDR_PRESENT_POSITION = 132;
@@ -1006,8 +1002,8 @@ namespace ROBOTARM6DOF
             // 4-byte address/length header. With all six online, that is 34 parameter bytes and a
             // 44-byte packet. A sync write gets no status reply, so nothing is read back.
             byte[] parameters = new byte[4 + online * 5];
-            parameters[0] = 0x74; // 116
-            parameters[1] = 0x00;
+            parameters[0] = (byte)(ADDR_GOAL_POSITION & 0xFF);
+            parameters[1] = (byte)(ADDR_GOAL_POSITION >> 8);
             parameters[2] = 0x04; // Length 4
             parameters[3] = 0x00;
 
@@ -1044,8 +1040,8 @@ namespace ROBOTARM6DOF
             if (ids.Count == 0) return;
 
             byte[] params132 = new byte[4 + ids.Count];
-            params132[0] = 0x84; // 132
-            params132[1] = 0x00;
+            params132[0] = (byte)(ADDR_PRESENT_POSITION & 0xFF);
+            params132[1] = (byte)(ADDR_PRESENT_POSITION >> 8);
             params132[2] = 0x04;
             params132[3] = 0x00;
             for (int k = 0; k < ids.Count; k++)
