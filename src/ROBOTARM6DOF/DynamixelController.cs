@@ -910,7 +910,7 @@ namespace ROBOTARM6DOF
             {
                 MotionSegment seg = _motionQueue.Dequeue();
 
-                double maxPulseDiff = 0.0;
+                double maxDegDiff = 0.0;
                 for (int i = 0; i < 6; i++)
                 {
                     double ppd = PulsesPerDegree[i];
@@ -921,7 +921,7 @@ namespace ROBOTARM6DOF
                     // ms. The feed is never below 15 because EnqueueLinear6Axis enforces that, so
                     // this never divides by zero.
                     double diff = Math.Abs(seg.TargetPulses[i] - _interpCurPulses[i]) / ppd;
-                    if (diff > maxPulseDiff) maxPulseDiff = diff;
+                    if (diff > maxDegDiff) maxDegDiff = diff;
 
                     // Offline axes get no bus traffic, so their reported position jumps straight
                     // to the target to keep the displayed pose consistent.
@@ -934,7 +934,7 @@ namespace ROBOTARM6DOF
 
                 // A segment under 0.005° on every axis is applied at once, and the next segment is
                 // dequeued in the same call.
-                if (maxPulseDiff < 0.005)
+                if (maxDegDiff < 0.005)
                 {
                     for (int i = 0; i < 6; i++)
                     {
@@ -947,7 +947,7 @@ namespace ROBOTARM6DOF
                 }
 
                 double vReqDegPerSec = seg.FeedRatePerMin / 60.0;
-                double segDurationMs = (maxPulseDiff / vReqDegPerSec) * 1000.0;
+                double segDurationMs = (maxDegDiff / vReqDegPerSec) * 1000.0;
 
                 for (int i = 0; i < 6; i++)
                 {
@@ -1230,7 +1230,7 @@ namespace ROBOTARM6DOF
                 // 120 ms ago. The S-curve starts from zero velocity, so it is used only from rest.
                 bool isCurrentlyMoving = _isInterpolating || _idleSw.ElapsedMilliseconds < 120;
 
-                double maxPulseDiff = 0.0;
+                double maxDegDiff = 0.0;
                 double[] segTarget = new double[6];
 
                 for (int i = 0; i < 6; i++)
@@ -1241,7 +1241,7 @@ namespace ROBOTARM6DOF
 
                     double curAngle = PulseToAngle(i, (int)Math.Round(_interpCurPulses[i]));
                     double diff = Math.Abs(targetAnglesDeg[i] - curAngle);
-                    if (diff > maxPulseDiff) maxPulseDiff = diff;
+                    if (diff > maxDegDiff) maxDegDiff = diff;
 
                     if (!AxisOnline[i])
                     {
@@ -1251,7 +1251,7 @@ namespace ROBOTARM6DOF
                 }
 
                 double vReqDegPerSec = actualFeedMmMin / 60.0;
-                double reqDurationMs = (maxPulseDiff / vReqDegPerSec) * 1000.0;
+                double reqDurationMs = (maxDegDiff / vReqDegPerSec) * 1000.0;
 
                 for (int i = 0; i < 6; i++)
                 {
