@@ -1162,7 +1162,7 @@ namespace ROBOTARM6DOF
 
             // Rapid moves double the feed with a floor of 3000; normal moves have a floor of 15.
             // Example: rapid 1000 becomes 3000 and rapid 2000 becomes 4000.
-            double actualFeedMmMin = isRapid
+            double actualFeedDegPerMin = isRapid
                                    ? Math.Max(3000.0, feedRatePerMin * 2.0)
                                    : Math.Max(15.0, feedRatePerMin);
 
@@ -1189,7 +1189,7 @@ namespace ROBOTARM6DOF
                 _motionQueue.Enqueue(new MotionSegment
                 {
                     TargetPulses = segTarget,
-                    FeedRatePerMin = actualFeedMmMin,
+                    FeedRatePerMin = actualFeedDegPerMin,
                     IsRapid = isRapid
                 });
 
@@ -1219,7 +1219,7 @@ namespace ROBOTARM6DOF
         {
             if (!IsConnected || targetAnglesDeg == null || targetAnglesDeg.Length < 6) return false;
 
-            double actualFeedMmMin = isRapid
+            double actualFeedDegPerMin = isRapid
                                    ? Math.Max(3000.0, feedRatePerMin * 2.0)
                                    : Math.Max(15.0, feedRatePerMin);
 
@@ -1250,7 +1250,7 @@ namespace ROBOTARM6DOF
                     }
                 }
 
-                double vReqDegPerSec = actualFeedMmMin / 60.0;
+                double vReqDegPerSec = actualFeedDegPerMin / 60.0;
                 double reqDurationMs = (maxDegDiff / vReqDegPerSec) * 1000.0;
 
                 for (int i = 0; i < 6; i++)
