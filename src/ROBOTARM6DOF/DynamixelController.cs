@@ -506,7 +506,7 @@ namespace ROBOTARM6DOF
                 if (isInitialStartup)
                 {
                     // เริ่มใช้งานครั้งแรก: ตรวจสอบและตั้งค่า Return Delay Time + Operating Mode (Return Delay Time = 0)
-                    if (ReadUInt8(id, ADDR_RETURN_DELAY_TIME, out byte driveMode, out errMode) && driveMode != 0x00)
+                    if (ReadUInt8(id, ADDR_RETURN_DELAY_TIME, out byte returnDelay, out errMode) && returnDelay != 0x00)
                     {
                         WriteUInt8(id, ADDR_TORQUE_ENABLE, 0x00);
                         torqueShutdown = true;
