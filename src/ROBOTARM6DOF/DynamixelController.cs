@@ -372,8 +372,8 @@ namespace ROBOTARM6DOF
                         ModelNumbers[i] = model;
                         ConnectedSlaveCount++;
 
-                        byte errPing = 0;
-                        bool readOK = ReadUInt8(id, ADDR_TEMP_LIMIT, out byte tempLimit, out errPing);
+                        byte pktErr = 0;
+                        bool readOK = ReadUInt8(id, ADDR_TEMP_LIMIT, out byte tempLimit, out pktErr);
                         byte hwErr = 0;
                         ReadUInt8(id, ADDR_HARDWARE_ERROR, out hwErr, out fw);
                         // A temperature limit below 60 is raised to 70, then the servo is
@@ -389,9 +389,9 @@ namespace ROBOTARM6DOF
                             RebootServo(id);
                             anyRebootPerformed = true;
                         }
-                        else if ((hwErr != 0) || ((errPing & 0x80) != 0))
+                        else if ((hwErr != 0) || ((pktErr & 0x80) != 0))
                         {
-                            IMCController.LogDiag($"[DXL ID {id}] พบ Hardware Error (0x{hwErr:X2} / PktErr=0x{errPing:X2}) -> สั่ง Reboot...");
+                            IMCController.LogDiag($"[DXL ID {id}] พบ Hardware Error (0x{hwErr:X2} / PktErr=0x{pktErr:X2}) -> สั่ง Reboot...");
                             RebootServo(id);
                             anyRebootPerformed = true;
                         }
