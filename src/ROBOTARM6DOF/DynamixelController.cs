@@ -375,7 +375,7 @@ namespace ROBOTARM6DOF
                         byte pktErr = 0;
                         bool readOK = ReadUInt8(id, ADDR_TEMP_LIMIT, out byte tempLimit, out pktErr);
                         byte hwErr = 0;
-                        ReadUInt8(id, ADDR_HARDWARE_ERROR, out hwErr, out fw);
+                        ReadUInt8(id, ADDR_HARDWARE_ERROR, out hwErr, out _);
                         // A temperature limit below 60 is raised to 70, then the servo is
                         // rebooted. Torque is turned off first because the servo accepts this
                         // write only with torque disabled.
