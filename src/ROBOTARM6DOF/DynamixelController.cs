@@ -1674,7 +1674,7 @@ namespace ROBOTARM6DOF
             ushort crc_accum = 0;
             for (int j = 0; j < length; j++)
             {
-                crc_accum ^= (ushort)((ushort)data[j] << 8);
+                crc_accum ^= (ushort)(data[j] << 8);
                 for (int i = 0; i < 8; i++)
                 {
                     if ((crc_accum & 0x8000) != 0)
