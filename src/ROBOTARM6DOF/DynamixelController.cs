@@ -617,8 +617,7 @@ namespace ROBOTARM6DOF
                 string curInfo = useCurrentLimit ? $" | Cur={curLimNow}mA" : "";
                 string torqueInfo = (tState == 1) ? "Torque ON" : $"Torque OFF(Err=0x{tErr:X2})";
 
-                string line = $"• แกน {i + 1} (ID={id}, {GetModelName(ModelNumbers[i])}): {torqueInfo} | {PresentVoltage[i]:F1}V | Pos={EncPosPulses[i]} ({angleDeg:F2}°) | PWM={pwm}{curInfo} | PID={pGainNow}/{iGain}/{dGain} | Acc/Vel={accelCfg}/{velCfg}";
-                reportBuilder?.AppendLine(line);
+                reportBuilder?.AppendLine($"• แกน {i + 1} (ID={id}, {GetModelName(ModelNumbers[i])}): {torqueInfo} | {PresentVoltage[i]:F1}V | Pos={EncPosPulses[i]} ({angleDeg:F2}°) | PWM={pwm}{curInfo} | PID={pGainNow}/{iGain}/{dGain} | Acc/Vel={accelCfg}/{velCfg}");
             }
         }
 
