@@ -153,10 +153,10 @@ namespace ROBOTARM6DOF
         /// </summary>
         private Matrix4 BuildTargetRotationMatrix(double targetA, double targetB, double targetC)
         {
-            Matrix4 Rz_alpha = Matrix4.CreateRotationX((float)(targetA * DEGTORAD));
+            Matrix4 Rx_alpha = Matrix4.CreateRotationX((float)(targetA * DEGTORAD));
             Matrix4 Ry_theta = Matrix4.CreateRotationY((float)(targetB * DEGTORAD));
             Matrix4 Rz_gamma = Matrix4.CreateRotationZ((float)(targetC * DEGTORAD)); 
-            return Rz_alpha * Ry_theta * Rz_gamma;
+            return Rx_alpha * Ry_theta * Rz_gamma;
         }
 
         private void ExtractEulerABCFromMatrix(Matrix4 mat, out double targetA, out double targetB, out double targetC)
