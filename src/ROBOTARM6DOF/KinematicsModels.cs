@@ -245,12 +245,12 @@ namespace ROBOTARM6DOF
                 double L6 = Math.Sqrt(wc_x * wc_x + wc_y * wc_y);
                 
                 // Holds degrees, like every entry of calcAngles.
-                double theta1_rad;
+                double theta1_deg;
                 // When the wrist centre sits on the base Z axis the direction is undefined, so the
                 // previous J1 is reused. Without a previous frame Atan2(0, 0) gives 0.
                 if (L6 < 0.0001 && hasPrev)
                 {
-                    theta1_rad = prevJoints[0];
+                    theta1_deg = prevJoints[0];
                 }
                 else
                 {
@@ -259,9 +259,9 @@ namespace ROBOTARM6DOF
                     // AutoAvoidSingularity and a previous frame. Otherwise J1 stays in (-180,
                     // 180].
                     if (this.AutoAvoidSingularity && hasPrev && TryUnwrapAngleNearest(baseAngleDeg, prevJoints[0], 0, out double best))
-                        theta1_rad = best;
+                        theta1_deg = best;
                     else
-                        theta1_rad = NormalizeAngle180(baseAngleDeg);
+                        theta1_deg = NormalizeAngle180(baseAngleDeg);
                 }
 
                 double H_2d = L6 - A1;
@@ -298,7 +298,7 @@ namespace ROBOTARM6DOF
                 // Inverse Kinematics Orientasi:
                 //   R_3_6 = R_base_0^-1 * R_target
                 //   R3_6  = Rx(J4) * Ry(J5) * Rx(J6)
-                Matrix4 basePosMat = Matrix4.CreateRotationZ((float)(theta1_rad * DEGTORAD));
+                Matrix4 basePosMat = Matrix4.CreateRotationZ((float)(theta1_deg * DEGTORAD));
                 Matrix4 baseAngMat = Matrix4.CreateRotationY((float)(theta2_deg * DEGTORAD));
                 Matrix4 elbowMat = Matrix4.CreateRotationY((float)(theta3_deg * DEGTORAD));
 
@@ -503,7 +503,7 @@ namespace ROBOTARM6DOF
                     }
                 }
 
-                calcAngles[0] = theta1_rad; 
+                calcAngles[0] = theta1_deg; 
                 calcAngles[1] = theta2_deg; 
                 calcAngles[2] = theta3_deg;
                 calcAngles[3] = theta4_deg; // J4 (Putar ujung alat)
