@@ -306,13 +306,10 @@ namespace ROBOTARM6DOF
                 // OpenTK row-vector order.
                 Matrix4 baseRot_0_3 = elbowMat * baseAngMat * basePosMat;
 
-                // R target murni kinematik Open Chain
-                Matrix4 targetGripperRot = targetRot;
-
                 // The wrist part is R_3_6 = targetRot * inverse(R0_3), because CalculateFK
                 // composes finalMat as (R5_6 * R4_5 * R3_4) * R0_3 in OpenTK row-vector order.
                 // Multiplying by the inverse on the right strips the arm rotation off.
-                Matrix4 R_3_6 = targetGripperRot * baseRot_0_3.Inverted();
+                Matrix4 R_3_6 = targetRot * baseRot_0_3.Inverted();
 
                 // Ekstraksi Euler dari R_3_6 untuk mendapatkan J4, J5, J6
                 double sinTheta5 = Math.Sqrt((R_3_6.M12 * R_3_6.M12) + (R_3_6.M13 * R_3_6.M13));
