@@ -650,15 +650,15 @@ namespace ROBOTARM6DOF
             // what gets stored.
             double defaultPpr = IsDynamixelModeSelected ? 4096.0 : 100000.0;
             double ppr = defaultPpr;
-            if (double.TryParse(_txtPpr[index].Text, System.Globalization.NumberStyles.Any, inv, out double p1) && p1 > 0)
+            if (double.TryParse(_txtPpr[index].Text, System.Globalization.NumberStyles.Any, inv, out double parsedPpr) && parsedPpr > 0)
             {
-                ppr = p1;
+                ppr = parsedPpr;
             }
 
             double gear = 1.0;
-            if (double.TryParse(_txtGear[index].Text, System.Globalization.NumberStyles.Any, inv, out double g1) && g1 > 0)
+            if (double.TryParse(_txtGear[index].Text, System.Globalization.NumberStyles.Any, inv, out double parsedGear) && parsedGear > 0)
             {
-                gear = g1;
+                gear = parsedGear;
             }
 
             // Pulses per output degree, e.g. 10000 PPR × gear 36 / 360 = 1000, or 4096 × 1 / 360 =
@@ -859,8 +859,8 @@ namespace ROBOTARM6DOF
                 double p0 = defaultPpr;
                 double g0 = 1.0;
 
-                if (double.TryParse(_txtPpr[i].Text, System.Globalization.NumberStyles.Any, inv, out double p60) && p60 > 0) { ppr = p60; } else { ppr = p0; }
-                if (double.TryParse(_txtGear[i].Text, System.Globalization.NumberStyles.Any, inv, out double g60) && g60 > 0) { gear = g60; } else { gear = g0; }
+                if (double.TryParse(_txtPpr[i].Text, System.Globalization.NumberStyles.Any, inv, out double parsedPpr) && parsedPpr > 0) { ppr = parsedPpr; } else { ppr = p0; }
+                if (double.TryParse(_txtGear[i].Text, System.Globalization.NumberStyles.Any, inv, out double parsedGear) && parsedGear > 0) { gear = parsedGear; } else { gear = g0; }
 
                 // Stored with 6 decimals so readers get the ratio without recomputing it, e.g.
                 // 4096 × 1 / 360 = 11.377778.
