@@ -856,11 +856,9 @@ namespace ROBOTARM6DOF
                 string genericSec = "Element" + (i + 1);
 
                 double ppr, gear;
-                double p0 = defaultPpr;
-                double g0 = 1.0;
 
-                if (double.TryParse(_txtPpr[i].Text, System.Globalization.NumberStyles.Any, inv, out double parsedPpr) && parsedPpr > 0) { ppr = parsedPpr; } else { ppr = p0; }
-                if (double.TryParse(_txtGear[i].Text, System.Globalization.NumberStyles.Any, inv, out double parsedGear) && parsedGear > 0) { gear = parsedGear; } else { gear = g0; }
+                if (double.TryParse(_txtPpr[i].Text, System.Globalization.NumberStyles.Any, inv, out double parsedPpr) && parsedPpr > 0) { ppr = parsedPpr; } else { ppr = defaultPpr; }
+                if (double.TryParse(_txtGear[i].Text, System.Globalization.NumberStyles.Any, inv, out double parsedGear) && parsedGear > 0) { gear = parsedGear; } else { gear = 1.0; }
 
                 // Stored with 6 decimals so readers get the ratio without recomputing it, e.g.
                 // 4096 × 1 / 360 = 11.377778.
