@@ -212,7 +212,7 @@ namespace ROBOTARM6DOF
                 Visible = false
             };
 
-            Label lblCompPort = new Label
+            Label lblComPort = new Label
             {
                 Text = "พอร์ต USB-Serial (COM Port):",
                 ForeColor = Color.White,
@@ -303,7 +303,7 @@ namespace ROBOTARM6DOF
                 Size = new Size(500, 66)
             };
 
-            _grpDxlPort.Controls.Add(lblCompPort);
+            _grpDxlPort.Controls.Add(lblComPort);
             _grpDxlPort.Controls.Add(_cbDxlComPort);
             _grpDxlPort.Controls.Add(lblBaud);
             _grpDxlPort.Controls.Add(_cbDxlBaudRate);
