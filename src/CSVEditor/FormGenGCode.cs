@@ -193,7 +193,7 @@ namespace CSVEditor
                 return;
             }
 
-            bool direction = true; 
+            bool fullCircle360 = true; 
 
             richTextBox1.Clear();
             StringBuilder gcodeOutput = new StringBuilder();
@@ -327,10 +327,10 @@ namespace CSVEditor
                     }
                     else continue;
 
-                    Point6D[] circlePath = ContourCalculator.GenerateCircle(p1, p2, p3, resolution, direction);
-                    // direction is never changed in this method, so the position carried forward
+                    Point6D[] circlePath = ContourCalculator.GenerateCircle(p1, p2, p3, resolution, fullCircle360);
+                    // fullCircle360 is never changed in this method, so the position carried forward
                     // is always p1, not p3.
-                    Point6D finalPos = direction ? p1 : p3;
+                    Point6D finalPos = fullCircle360 ? p1 : p3;
                     
                     if (isWeaving)
                     {
