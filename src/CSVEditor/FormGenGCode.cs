@@ -283,8 +283,8 @@ namespace CSVEditor
                     {
                         foreach (var p in linearPath)
                         {
-                            Point6D toolPos = ConvertToAPos(p);
-                            gcodeOutput.AppendLine($"N{lineNum:D4} {toolPos.ToGCode("G1")}");
+                            Point6D aPos = ConvertToAPos(p);
+                            gcodeOutput.AppendLine($"N{lineNum:D4} {aPos.ToGCode("G1")}");
                             lineNum += 10;
                         }
                     }
@@ -314,8 +314,8 @@ namespace CSVEditor
                         // uninterpolated G1 moves there first.
                         if (ContourCalculator.GetDistance3D(currentPos, p1) > 0.001)
                         {
-                            Point6D toolPos = ConvertToAPos(p1);
-                            gcodeOutput.AppendLine($"N{lineNum:D4} {toolPos.ToGCode("G1")}");
+                            Point6D aPos = ConvertToAPos(p1);
+                            gcodeOutput.AppendLine($"N{lineNum:D4} {aPos.ToGCode("G1")}");
                             lineNum += 10;
                         }
                     }
@@ -340,8 +340,8 @@ namespace CSVEditor
                     {
                         foreach (var p in circlePath)
                         {
-                            Point6D toolPos = ConvertToAPos(p);
-                            gcodeOutput.AppendLine($"N{lineNum:D4} {toolPos.ToGCode("G1")}");
+                            Point6D aPos = ConvertToAPos(p);
+                            gcodeOutput.AppendLine($"N{lineNum:D4} {aPos.ToGCode("G1")}");
                             lineNum += 10;
                         }
                     }
@@ -368,8 +368,8 @@ namespace CSVEditor
                         {
                             foreach (var p in curvePath)
                             {
-                                Point6D toolPos = ConvertToAPos(p);
-                                gcodeOutput.AppendLine($"N{lineNum:D4} {toolPos.ToGCode("G1")}");
+                                Point6D aPos = ConvertToAPos(p);
+                                gcodeOutput.AppendLine($"N{lineNum:D4} {aPos.ToGCode("G1")}");
                                 lineNum += 10;
                             }
                         }
