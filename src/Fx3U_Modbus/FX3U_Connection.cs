@@ -373,8 +373,7 @@ namespace Fx3U_Modbus
             // integer string.
             int baud = Convert.ToInt32(_uiBaudrate.SelectedItem.ToString());
 
-            bool result = Modbus_Driver.connect(port, baud, id);
-            if (result)
+            if (Modbus_Driver.connect(port, baud, id))
             {
                 try
                 {
