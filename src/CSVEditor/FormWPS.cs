@@ -98,7 +98,7 @@ namespace CSVEditor
             // program in progress.
             if (!IsWspRunning || _isBusyRunningFile) return;
 
-            string fx3uCmd = _mainForm.ReadFx3uD2ToCmdPhone(0);
+            string fx3uCmd = _mainForm.ReadPlcRegisterToCmdPhone(0);
             // Empty or "0" means no command is waiting. Clearing the consumed code here lets the
             // same code trigger its row again the next time it is raised.
             if (string.IsNullOrWhiteSpace(fx3uCmd) || fx3uCmd == "0")
@@ -643,7 +643,7 @@ namespace CSVEditor
             if (_mainForm != null)
             {
                 // This is written before the program is launched, and the order is kept.
-                _mainForm.WriteSpindleToFx3uD0(2);
+                _mainForm.WriteSpindleToPlcRegister(2);
                 await _mainForm.ExecuteNcFileFromWSPAsync(ncFileName);
             }
         }

@@ -900,7 +900,7 @@ namespace ROBOTARM6DOF
                     {
                         // ข้อความเดิมไม่ทำให้เกิด TextChanged จึงส่งค่าต่อเอง
                         RouteSpindleValueToFormIMC(val);
-                        WriteSpindleToFx3uD0(registerAddress: 2);
+                        WriteSpindleToPlcRegister(registerAddress: 2);
                     }
                 };
 
@@ -938,7 +938,7 @@ namespace ROBOTARM6DOF
             }
 
             // ส่งค่า Spindle ลง D2 ของ PLC เสมอ
-            WriteSpindleToFx3uD0(registerAddress: 2);
+            WriteSpindleToPlcRegister(registerAddress: 2);
 
             // เมื่อต่อ PLC อยู่ ให้ล้างค่า CmdPhone
             if (IsPlcConnected())
@@ -985,7 +985,7 @@ namespace ROBOTARM6DOF
         /// <summary>
         /// อ่านค่า Register จาก PLC (FX3U RS485 หรือ FX2N RS232) แล้วแสดงลง CmdPhone
         /// </summary>
-        public string ReadFx3uD2ToCmdPhone(ushort registerAddress = 0)
+        public string ReadPlcRegisterToCmdPhone(ushort registerAddress = 0)
         {
             bool allowPhoneRead = false;
             ushort rawValue = 0;
@@ -1053,7 +1053,7 @@ namespace ROBOTARM6DOF
             }
         }
 
-        public void WriteSpindleToFx3uD0(ushort registerAddress = 2)
+        public void WriteSpindleToPlcRegister(ushort registerAddress = 2)
         {
             if (!IsPlcConnected()) return;
 

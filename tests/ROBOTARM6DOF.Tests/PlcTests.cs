@@ -152,7 +152,7 @@ namespace ROBOTARM6DOF.Tests
             // Not shown: its Load event needs the robot files beside the exe.
             Form6AXIS main = new Form6AXIS();
             _forms.Add(main);
-            Assert.Equal("42", main.ReadFx3uD2ToCmdPhone(0));
+            Assert.Equal("42", main.ReadPlcRegisterToCmdPhone(0));
 
             ButtonOf(form, "Disconnect").PerformClick();
             Assert.Equal("Disconnected", Form6AXIS.FX2N_RS232);
