@@ -497,7 +497,7 @@ namespace ROBOTARM6DOF
             System.Diagnostics.Stopwatch sw = System.Diagnostics.Stopwatch.StartNew();
             // The wait also ends when the simulation run stops, the form is disposed, or maxWaitMs
             // runs out. A timeout returns normally, with no error.
-            while (_isWspSimRunning && !this.IsDisposed && sw.ElapsedMilliseconds < maxWaitMs)
+            while (_isFileRunning && !this.IsDisposed && sw.ElapsedMilliseconds < maxWaitMs)
             {
                 // If the position read fails, the wait stops rather than polling a dead link.
                 if (!_imcCtrl.ReadPositionsDeg(out _, out bool isMoving))

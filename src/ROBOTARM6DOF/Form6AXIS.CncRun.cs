@@ -16,11 +16,11 @@ namespace ROBOTARM6DOF
             if (!File.Exists(filePath)) return;
 
             // Setting the flag false and waiting 50 ms lets any earlier run, whose loops poll
-            // _isWspSimRunning every 12 to 15 ms, see the stop and exit before this run sets it
+            // _isFileRunning every 12 to 15 ms, see the stop and exit before this run sets it
             // true again.
-            _isWspSimRunning = false;
+            _isFileRunning = false;
             await System.Threading.Tasks.Task.Delay(50);
-            _isWspSimRunning = true;
+            _isFileRunning = true;
             System.Globalization.CultureInfo ci = System.Globalization.CultureInfo.InvariantCulture;
             string fileNameOnly = Path.GetFileName(filePath);
             bool isControlOn = (checkCont != null && checkCont.Checked);
@@ -53,7 +53,7 @@ namespace ROBOTARM6DOF
 
                 foreach (string rawLine in lines)
                 {
-                    if (!_isWspSimRunning || this.IsDisposed) break;
+                    if (!_isFileRunning || this.IsDisposed) break;
 
                     string line = rawLine.Trim();
                     if (string.IsNullOrEmpty(line) || line.StartsWith("%") || line.StartsWith("(") || line.StartsWith("O") || line.StartsWith(";")) continue;
@@ -250,7 +250,7 @@ namespace ROBOTARM6DOF
                         // depends on IK time plus the 15 ms delay.
                         while (sw.Elapsed.TotalMilliseconds < totalDurationMs)
                         {
-                            if (!_isWspSimRunning || this.IsDisposed) break;
+                            if (!_isFileRunning || this.IsDisposed) break;
 
                             double rawRatio = sw.Elapsed.TotalMilliseconds / totalDurationMs;
                             double smoothedRatio = ApplySCurve(rawRatio, totalDurationMs);
@@ -280,7 +280,7 @@ namespace ROBOTARM6DOF
                         // The timed loop exits before the ratio reaches 1, so the end point is
                         // solved once more to finish exactly on it. IK failures on in-between
                         // frames are not counted; only failures at end points are.
-                        if (_isWspSimRunning && !this.IsDisposed)
+                        if (_isFileRunning && !this.IsDisposed)
                         {
                             double[] finalJoints;
                             if (InvokeProjectCalculateIK(endPt.X, endPt.Y, endPt.Z, fixedA, fixedB, fixedC, currentJoints, out finalJoints))
@@ -304,7 +304,7 @@ namespace ROBOTARM6DOF
                         {
                             foreach (CncPoint3D wp in waypoints)
                             {
-                                if (!_isWspSimRunning || this.IsDisposed) break;
+                                if (!_isFileRunning || this.IsDisposed) break;
 
                                 double[] ikJoints;
                                 if (!InvokeProjectCalculateIK(wp.X, wp.Y, wp.Z, fixedA, fixedB, fixedC, currentJoints, out ikJoints))
@@ -316,10 +316,10 @@ namespace ROBOTARM6DOF
                                 // Back-pressure: wait while the controller queue is full. The run
                                 // flag is checked again afterwards because a stop may come during
                                 // the wait.
-                                while (_isWspSimRunning && !this.IsDisposed && _imcCtrl.IsMotionQueueFull)
+                                while (_isFileRunning && !this.IsDisposed && _imcCtrl.IsMotionQueueFull)
                                     await System.Threading.Tasks.Task.Delay(10);
 
-                                if (!_isWspSimRunning || this.IsDisposed) break;
+                                if (!_isFileRunning || this.IsDisposed) break;
 
                                 Array.Copy(ikJoints, currentJoints, 6);
                                 RecordToolpathPoint3D(wp.X, wp.Y, wp.Z, isRapidMove);
@@ -333,7 +333,7 @@ namespace ROBOTARM6DOF
                         {
                             foreach (CncPoint3D wp in waypoints)
                             {
-                                if (!_isWspSimRunning || this.IsDisposed) break;
+                                if (!_isFileRunning || this.IsDisposed) break;
 
                                 double[] ikJoints;
                                 if (!InvokeProjectCalculateIK(wp.X, wp.Y, wp.Z, fixedA, fixedB, fixedC, currentJoints, out ikJoints))
@@ -353,7 +353,7 @@ namespace ROBOTARM6DOF
                                 await System.Threading.Tasks.Task.Delay(15);
 
                                 int maxWait = 200;
-                                while (_isWspSimRunning && !this.IsDisposed && maxWait-- > 0)
+                                while (_isFileRunning && !this.IsDisposed && maxWait-- > 0)
                                 {
                                     double[] actualDeg;
                                     bool isMoving;
@@ -382,18 +382,18 @@ namespace ROBOTARM6DOF
 
                 // Queued moves may still be running when the loop ends, so wait for them before
                 // reporting success.
-                if (_isWspSimRunning && isControlOn && _imcCtrl != null && _imcCtrl.IsConnected && _imcCtrl.IsDynamixelMode)
+                if (_isFileRunning && isControlOn && _imcCtrl != null && _imcCtrl.IsConnected && _imcCtrl.IsDynamixelMode)
                 {
                     await WaitForImcMotionIdleAsync(60000);
                 }
 
                 // False when the run was stopped, which makes the finally block clear the
                 // controller queue.
-                completedNormally = _isWspSimRunning;
+                completedNormally = _isFileRunning;
             }
             finally
             {
-                _isWspSimRunning = false;
+                _isFileRunning = false;
                 SetSpindleText("0");
 
                 if (isControlOn && _imcCtrl != null && _imcCtrl.IsConnected)

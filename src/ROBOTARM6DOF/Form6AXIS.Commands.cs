@@ -225,7 +225,7 @@ namespace ROBOTARM6DOF
 
         private bool IsRobotOrWspBusy()
         {
-            if (_isWspSimRunning) return true;
+            if (_isFileRunning) return true;
 
             // 1. เช็กสถานะจาก FormWPS Programmable CSV Editor
             foreach (Form frm in Application.OpenForms)
@@ -949,7 +949,7 @@ namespace ROBOTARM6DOF
                 }
             }
 
-            if (_isWspSimRunning) return;
+            if (_isFileRunning) return;
 
             // ทำงานเฉพาะเมื่อโปรแกรม WSP กำลังรอให้ Spindle กลับเป็น 0
             if (!_wspWaitingForSpindleZero) return;

@@ -378,7 +378,7 @@ namespace ROBOTARM6DOF
             }
 
             // คืนค่าสถานะการรันจำลองให้เป็นไม่ทำงาน ก่อนสั่งเริ่มต้นรันตัวใหม่
-            _isWspSimRunning = false;
+            _isFileRunning = false;
             await Task.Delay(50);
 
             // === ตรวจสอบสถานะ Control ON/OFF (checkCont) ===
@@ -648,7 +648,7 @@ namespace ROBOTARM6DOF
                         if (Wpos5 != null) Wpos5.Text = posToDisplay[4];
                         if (Wpos6 != null) Wpos6.Text = posToDisplay[5];
 
-                        if (!_isWspSimRunning) // ไม่อัปเดตแสดงผล Spindle RPM หากกำลังรัน Simulation G-Code
+                        if (!_isFileRunning) // ไม่อัปเดตแสดงผล Spindle RPM หากกำลังรัน Simulation G-Code
                         {
                             Control[] spindleCtrls = this.Controls.Find("Spindle", true);
                             TextBox txtSp = (spindleCtrls.Length > 0) ? spindleCtrls[0] as TextBox : null;
@@ -674,7 +674,7 @@ namespace ROBOTARM6DOF
 
                             // The toolpath is recorded only for real controller motion, not while
                             // a simulation run owns the display.
-                            if (currentlyRunning && !_isWspSimRunning)
+                            if (currentlyRunning && !_isFileRunning)
                             {
                                 RecordToolpathFromJoints3D(jointsDegArr, false);
                             }

@@ -19,13 +19,13 @@ namespace ROBOTARM6DOF
     public partial class Form6AXIS : Form
     {
         /// <summary>
-        /// Both run loops and the dwell wait poll _isWspSimRunning, so clearing it makes a running
+        /// Both run loops and the dwell wait poll _isFileRunning, so clearing it makes a running
         /// file return at its next line, frame or poll. A run ended this way never reaches the
         /// normal-completion branch, so NotifyWspSpindleZero is not called.
         /// </summary>
         public void StopWspExecution()
         {
-            _isWspSimRunning = false;
+            _isFileRunning = false;
             _wspWaitingForSpindleZero = false;
             _wspHasSeenNonZeroSpindle = false;
         }
@@ -95,7 +95,7 @@ namespace ROBOTARM6DOF
             int elapsed = 0;
             // The wait is split into slices of at most 50 ms so that a stop or a disposed form
             // ends the dwell within about one slice. The dwell only waits while a run is active.
-            while (_isWspSimRunning && !this.IsDisposed && elapsed < totalMs)
+            while (_isFileRunning && !this.IsDisposed && elapsed < totalMs)
             {
                 int step = Math.Min(50, totalMs - elapsed);
                 await Task.Delay(step);
@@ -403,7 +403,7 @@ namespace ROBOTARM6DOF
         /// </summary>
         private async Task RunSimulationFromFileAsync(string filePath)
         {
-            _isWspSimRunning = true;
+            _isFileRunning = true;
             CultureInfo ci = CultureInfo.InvariantCulture;
             bool completedNormally = false;
             int activeAxes = (Machine != null && Machine.NB_axe > 0) ? Math.Min(6, Machine.NB_axe) : 6;
@@ -434,7 +434,7 @@ namespace ROBOTARM6DOF
 
                 foreach (string rawLine in lines)
                 {
-                    if (!_isWspSimRunning || this.IsDisposed) return;
+                    if (!_isFileRunning || this.IsDisposed) return;
 
                     string trimmed = rawLine.Trim();
 
@@ -534,7 +534,7 @@ namespace ROBOTARM6DOF
                         // frames do not stretch the move.
                         while (sw.Elapsed.TotalMilliseconds < durationMs)
                         {
-                            if (!_isWspSimRunning || this.IsDisposed) return;
+                            if (!_isFileRunning || this.IsDisposed) return;
 
                             double rawT = sw.Elapsed.TotalMilliseconds / durationMs;
                             double t = ApplySCurve(rawT, durationMs);
@@ -564,13 +564,13 @@ namespace ROBOTARM6DOF
                     }
                 }
 
-                completedNormally = _isWspSimRunning;
+                completedNormally = _isFileRunning;
             }
             finally
             {
                 // The finally block always clears the run flag. Kinematics are synced to
                 // _targetJoints, not to the last simulated pose.
-                _isWspSimRunning = false;
+                _isFileRunning = false;
                 SyncKinematicsLastJoints(_targetJoints);
 
                 if (completedNormally)
@@ -601,7 +601,7 @@ namespace ROBOTARM6DOF
         {
             if (_imcCtrl == null || !_imcCtrl.IsConnected) return;
 
-            _isWspSimRunning = true;
+            _isFileRunning = true;
             CultureInfo ci = CultureInfo.InvariantCulture;
             bool completedNormally = false;
             int activeAxes = (Machine != null && Machine.NB_axe > 0) ? Math.Min(6, Machine.NB_axe) : 6;
@@ -633,7 +633,7 @@ namespace ROBOTARM6DOF
 
                 foreach (string rawLine in lines)
                 {
-                    if (!_isWspSimRunning || this.IsDisposed) return;
+                    if (!_isFileRunning || this.IsDisposed) return;
 
                     string trimmed = rawLine.Trim();
 
@@ -691,7 +691,7 @@ namespace ROBOTARM6DOF
                     {
                         if (isDxlBuffered) await WaitForImcMotionIdleAsync(60000);
 
-                        if (!_isWspSimRunning || this.IsDisposed) return;
+                        if (!_isFileRunning || this.IsDisposed) return;
                         // OUT indices are 1-based: OUT[1] maps to bit 0 and OUT[16] to 15. Values
                         // outside that range clamp to 0 or 15.
                         short bitIdx = (short)Math.Max(0, Math.Min(15, outBit - 1));
@@ -726,11 +726,11 @@ namespace ROBOTARM6DOF
                     {
                         // When the controller queue is full, it is polled every 10 ms until there
                         // is room or the run is stopped.
-                        while (_isWspSimRunning && !this.IsDisposed && _imcCtrl.IsMotionQueueFull)
+                        while (_isFileRunning && !this.IsDisposed && _imcCtrl.IsMotionQueueFull)
                         {
                             await Task.Delay(10);
                         }
-                        if (!_isWspSimRunning || this.IsDisposed) return;
+                        if (!_isFileRunning || this.IsDisposed) return;
 
                         _imcCtrl.EnqueueLinear6Axis(targetJoints, currentFeedRate, isRapidMove);
                         RecordToolpathFromJoints3D(currentJoints, isRapidMove);
@@ -746,7 +746,7 @@ namespace ROBOTARM6DOF
                     // it is not moving. The wait gives up after 600 polls of about 25 ms each, or
                     // on a failed read, and then goes on to the next line.
                     int maxWaitLoops = 600;
-                    while (_isWspSimRunning && !this.IsDisposed && maxWaitLoops-- > 0)
+                    while (_isFileRunning && !this.IsDisposed && maxWaitLoops-- > 0)
                     {
                         double[] actualDeg;
                         bool isMoving;
@@ -773,16 +773,16 @@ namespace ROBOTARM6DOF
 
                 // The queue is drained first, so completion and the notification happen after the
                 // motion ends.
-                if (_isWspSimRunning && isDxlBuffered)
+                if (_isFileRunning && isDxlBuffered)
                 {
                     await WaitForImcMotionIdleAsync(60000);
                 }
 
-                completedNormally = _isWspSimRunning;
+                completedNormally = _isFileRunning;
             }
             finally
             {
-                _isWspSimRunning = false;
+                _isFileRunning = false;
                 try
                 {
                     if (_imcCtrl != null && _imcCtrl.IsConnected)

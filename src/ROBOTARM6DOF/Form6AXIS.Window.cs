@@ -70,7 +70,7 @@ namespace ROBOTARM6DOF
         private bool isLeftMouseDown = false;
         private bool isRightMouseDown = false;
         private bool _isServerRunning = false;
-        private volatile bool _isWspSimRunning = false;
+        private volatile bool _isFileRunning = false;
         private bool _wspWaitingForSpindleZero = false;
         private bool _wspHasSeenNonZeroSpindle = false;
 

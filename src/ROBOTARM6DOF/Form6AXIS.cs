@@ -294,7 +294,7 @@ namespace ROBOTARM6DOF
                 // singularity and while no WSP simulation is running.
                 t5.ForeColor = isSing ? Color.OrangeRed : Color.FromArgb(241, 196, 15);
             }
-            if (isSing && !this.IsDisposed && !_isWspSimRunning)
+            if (isSing && !this.IsDisposed && !_isFileRunning)
             {
                 string label = wristLockApplied ? "AUTO WRIST-LOCK ACTIVE" : "WRIST SINGULARITY";
                 this.Text = $"PLUGIN.ROBOT [{label}: J5 = {joints[4]:F2} deg]";
