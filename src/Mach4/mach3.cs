@@ -5,40 +5,37 @@
  * numbers, not the method names, select what runs on the other side.
  */
 using System;
-using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
 namespace Mach4
 {
     [ComImport, InterfaceType(ComInterfaceType.InterfaceIsIDispatch), Guid("D5DC1674-0CB6-47D4-BD22-E6D60631C86D")]
-    [TypeIdentifier]
     public interface IMach4
     {
         /// <summary>
         /// Returned as a bare IDispatch, which the controller then casts to IMyScriptObject.
         /// </summary>
-        [DispId(3), MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+        [DispId(3)]
         [return: MarshalAs(UnmanagedType.IDispatch)]
         object GetScriptDispatch();
     }
 
     [ComImport, InterfaceType(ComInterfaceType.InterfaceIsIDispatch), Guid("F1D3EE6C-AB32-4996-B270-F415613F5BA3")]
-    [TypeIdentifier]
     public interface IMyScriptObject
     {
-        [DispId(28), MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+        [DispId(28)]
         void Code([In, MarshalAs(UnmanagedType.BStr)] string Command);
 
-        [DispId(40), MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+        [DispId(40)]
         void DoOEMButton(short Button);
 
-        [DispId(44), MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+        [DispId(44)]
         bool GetOEMLed(short Led);
 
-        [DispId(45), MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+        [DispId(45)]
         double GetOEMDRO(short dro);
 
-        [DispId(48), MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+        [DispId(48)]
         void SetOEMDRO(short dro, double value);
     }
 }
